@@ -19,7 +19,7 @@ namespace Wave.Preboot
         /// </summary>
         private bool   isBiosFuntional = false;
 
-        private PbmResetHelper() {
+        public PbmResetHelper() {
             try {
                 CPluginInfo pi = new CPluginInfo();
                 // The BIOS calls are enabled only when the plugin is not hidden.

@@ -95,7 +95,7 @@ namespace Wave.Preboot
 
         /********** imported methods **********/
 
-        public static void main(string[] m)
+        public static void Main(string[] m)
         {
             // Entry point that only opens the advanced settings dialog.
             PrebootManager pbm = new PrebootManager();
@@ -258,7 +258,7 @@ namespace Wave.Preboot
                 {
                     sAuthType = Resource.strSmartcard;
                 }
-                else if (dm.SupportedAuthType == AuthType.Fingerprint)
+                else if (dm.SupportedAuthType == AuthType.Biometric)
                 {
                     sAuthType = Resource.strFingerprint;
                 }

@@ -154,7 +154,7 @@ namespace Wave.Preboot{
 			{
 				enrolledBios = true;
 
-				if(biosmanager.SupportedAuthType == ComboTorritixManager.AuthType.Smartcard)
+				if(biosmanager.SupportedAuthType == AuthType.Smartcard)
 				{
 					try
 					{
@@ -176,7 +176,7 @@ namespace Wave.Preboot{
 					}
 				}
 
-				else if(biosmanager.SupportedAuthType == ComboTorritixManager.AuthType.Biometric)
+				else if(biosmanager.SupportedAuthType == AuthType.Biometric)
 				{
 					try
 					{
@@ -1494,14 +1494,14 @@ namespace Wave.Preboot{
 				wc.EnableNextButton = Status.No;
 			}
 
-			if(biosmanager.SupportedAuthType == ComboTorritixManager.AuthType.Smartcard)
+			if(biosmanager.SupportedAuthType == AuthType.Smartcard)
 			{
 				EnrollFingerprintRadioButton.Enabled = false;
 				EnrollFingerprintRadioButton.Checked = false;
 				EnrollSmartcardRadioButton.Checked = true;
 				type = "smartcard";
 			}
-			else if(biosmanager.SupportedAuthType == ComboTorritixManager.AuthType.Biometric)
+			else if(biosmanager.SupportedAuthType == AuthType.Biometric)
 			{
 				EnrollSmartcardRadioButton.Enabled = false;
 				EnrollSmartcardRadioButton.Checked = false;
@@ -1939,11 +1939,11 @@ namespace Wave.Preboot{
 			
 				// The auth type is switched before EnrollUser, so the new record is written as a
 				// smart card record.
-				biosmanager.SetSupportedAuthType = ComboTorritixManager.AuthType.Smartcard;
+				biosmanager.SetSupportedAuthType = AuthType.Smartcard;
 
 				if(sPpraseString != null)
 				{
-					enrolledBios = ((ComboTorritixManager)biosmanager).EnrollUser(userName, domain, sPpraseString);
+					enrolledBios = biosmanager.EnrollUser(userName, domain, sPpraseString);
 				}
 				else if (pphraseByte != null)
 				{
@@ -1994,7 +1994,7 @@ namespace Wave.Preboot{
 					success = cMgr.Applet.EnrollSCPKI( userName, domainDns, domain.ToUpper(), caName);
 					if(!success)
 					{
-						MessageBox.Show(Resource.strFailedToCreatePKI, Resource.strTilteFail);
+						MessageBox.Show(Resource.strFailedToCreatePKI, Resource.strTitleFail);
 					}
 					else
 					{
@@ -2010,14 +2010,14 @@ namespace Wave.Preboot{
 					{
 						enrollMessenger.progressBarStep = 0;
 					}
-					MessageBox.Show(Resource.strNotEnrollAgent, Resource.strTilteFail);
+					MessageBox.Show(Resource.strNotEnrollAgent, Resource.strTitleFail);
 					return false;
 				}
 			}
 			catch(Exception ex)
 			{
 				PrebootLog.GetLog().WriteError(ex.StackTrace);
-				MessageBox.Show(Resource.strFailedToCreatePKI, Resource.strTilteFail);
+				MessageBox.Show(Resource.strFailedToCreatePKI, Resource.strTitleFail);
 				return false;
 			}
 
@@ -2074,10 +2074,10 @@ namespace Wave.Preboot{
 					{
 						enrolledBios = !(biosmanager.DeleteUser(userName, domain));
 					}
-					biosmanager.SetSupportedAuthType = ComboTorritixManager.AuthType.Biometric;
+					biosmanager.SetSupportedAuthType = AuthType.Biometric;
 					if(sPpraseString != null)
 					{
-						enrolledBios = ((ComboTorritixManager)biosmanager).EnrollUser(userName, domain, sPpraseString);
+						enrolledBios = biosmanager.EnrollUser(userName, domain, sPpraseString);
 					}
 					else if (pphraseByte != null)
 					{

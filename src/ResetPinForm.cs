@@ -245,9 +245,9 @@ namespace Wave.Preboot
             try
             {
                 int status = cred.GetCurrentSCStatus();
-                // None of bits 0 and 1 set means no card is present. The wait form runs for 10000
-                // ms, and the dialog stays open.
-                if ((status & CardInserted) == 0)
+                // Without both the reader and the card bits no card is present. The wait form runs
+                // for 10000 ms, and the dialog stays open.
+                if ((status & CardInserted) != CardInserted)
                 {
                     WaitCardForm waitForm = new WaitCardForm(10000, cred);
                     waitForm.ShowDialog();
@@ -255,7 +255,7 @@ namespace Wave.Preboot
                     // form from closing.
                     this.DialogResult = DialogResult.None;
                 }
-                else if ((status & IsTorritixCard) == 0)
+                else if ((status & IsTorritixCard) != IsTorritixCard)
                 {
                     string text = Resource.strUnformattedCardMsg + " " + Resource.strTryAgainCardMsg;
 

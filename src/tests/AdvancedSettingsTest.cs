@@ -1,7 +1,6 @@
 using System.Runtime.InteropServices;
 using NUnit.Framework;
 
-using BiosManager;
 
 
 namespace Wave.Preboot.tests

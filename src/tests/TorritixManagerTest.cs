@@ -81,7 +81,7 @@ namespace Wave.Preboot.tests
                 AuthenticateUser();
                 // The auth type is set before enrolling, so the enrolment runs with Biometric
                 // selected.
-                this.dm.SetSupportedAuthType = ComboTorritixManager.AuthType.Biometric;
+                this.dm.SetSupportedAuthType = AuthType.Biometric;
                 Assert.IsTrue(enroller.EnrollUser(dlg.User, dlg.Domain, "this is a test"));
                 Assert.IsTrue(enroller.IsUserEnrolled(dlg.User, dlg.Domain));
             }
@@ -216,19 +216,19 @@ namespace Wave.Preboot.tests
         [Test]
         public void AuthTypeBiometric()
         {
-            Assert.IsTrue(dm.SupportedAuthType == ComboTorritixManager.AuthType.Biometric);
+            Assert.IsTrue(dm.SupportedAuthType == AuthType.Biometric);
         }
 
         [Test]
         public void AuthTypeSmartcard()
         {
-            Assert.IsTrue(dm.SupportedAuthType == ComboTorritixManager.AuthType.Smartcard);
+            Assert.IsTrue(dm.SupportedAuthType == AuthType.Smartcard);
         }
 
         [Test]
         public void AuthTypeBoth()
         {
-            Assert.IsTrue(dm.SupportedAuthType == ComboTorritixManager.AuthType.Both);
+            Assert.IsTrue(dm.SupportedAuthType == AuthType.Both);
         }
     }
 }

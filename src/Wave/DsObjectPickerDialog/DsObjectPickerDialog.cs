@@ -190,7 +190,7 @@ namespace Wave.DsObjectPickerDialog
 
             // now move it to an unmanaged area of memory
             IntPtr pScopeInfos = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
-            Marshal.StructureToPtr(scopeInfos[0], pScopeInfos, true);
+            Marshal.StructureToPtr(scopeInfos[0], pScopeInfos, false);
 
             // set up the init info
             DSOP_INIT_INFO initInfo = new DSOP_INIT_INFO();
@@ -234,7 +234,7 @@ namespace Wave.DsObjectPickerDialog
             formatetc.lindex = -1;
             formatetc.tymed = (uint)System.Runtime.InteropServices.ComTypes.TYMED.TYMED_HGLOBAL;
 
-            dataObj.GetData(ref formatetc, ref medium);
+            dataObj.GetData(ref formatetc, out medium);
             {
                 // The HGLOBAL has to stay locked while the structures are read and is unlocked in
                 // finally even if marshalling throws.

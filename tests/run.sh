@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds the program, the stand-ins, the example and the tests, then runs the automated tests under
+# Xvfb (the first-commit tests in namespace Wave.Preboot.tests need a person and are left out).
+set -euo pipefail
+cd "$(dirname "$0")/.."
+dotnet build examples/Example.csproj -nologo -v q
+dotnet build tests/Tests.csproj -nologo -v q
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+export MONO_IOMAP=all
+xvfb-run -a -s "-screen 0 1280x1024x24" mono "$packages/nunit.consolerunner/3.16.3/tools/nunit3-console.exe" \
+    tests/bin/Debug/net48/Wave.Preboot.Tests.dll --where "namespace != Wave.Preboot.tests" --noresult "$@"
