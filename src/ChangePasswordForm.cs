@@ -40,7 +40,7 @@ namespace Wave.Preboot
 				Resource.TitleChangePassword, Resource.strChangeUserPin, Resource.strChangeAdminPin }[(int)type];
 			this.promptLabel.Text = currentType == type ? Resource.strEnterExistingPwd : Resource.strWarningPassword2;
 			this.currentLabel.Text = currentType == type ? Resource.strCurrentPassword : Resource.strAdminPassword;
-			this.newLabel.Text = Resource.strPassword2;
+			this.newLabel.Text = CreatePasswordForm.IsCardPin(type) ? Resource.strCreatePinLabel : Resource.strPassword2;
 		}
 
 		#region Windows Form Designer generated code
@@ -96,7 +96,7 @@ namespace Wave.Preboot
 			this.confirmLabel.Location = new System.Drawing.Point(12, 104);
 			this.confirmLabel.Name = "confirmLabel";
 			this.confirmLabel.Size = new System.Drawing.Size(144, 20);
-			this.confirmLabel.Text = "Confirm New Password";
+			this.confirmLabel.Text = "Confirm";
 			// 
 			// confirmTextBox
 			// 

@@ -27,7 +27,7 @@ namespace Wave.Preboot
 			// Indexed by PasswordType.
 			this.Text = new string[] { Resource.strTitleCreateAdminPwd, Resource.TitleCreatePassword, Resource.strTitleCreateHardDrivePwd,
 				Resource.TitleCreatePassword, Resource.strSetUserPin, Resource.strSetAdminPin }[(int)type];
-			this.newLabel.Text = Resource.strPassword2;
+			this.newLabel.Text = IsCardPin(type) ? Resource.strCreatePinLabel : Resource.strPassword2;
 		}
 
 		#region Windows Form Designer generated code
@@ -60,7 +60,7 @@ namespace Wave.Preboot
 			this.confirmLabel.Location = new System.Drawing.Point(12, 46);
 			this.confirmLabel.Name = "confirmLabel";
 			this.confirmLabel.Size = new System.Drawing.Size(144, 20);
-			this.confirmLabel.Text = "Confirm New Password";
+			this.confirmLabel.Text = "Confirm";
 			// 
 			// confirmTextBox
 			// 

@@ -32,7 +32,7 @@ namespace Wave.DsObjectPickerDialog
 				form.Text = "Select User";
 				form.FormBorderStyle = FormBorderStyle.FixedDialog;
 				form.MinimizeBox = form.MaximizeBox = form.ShowInTaskbar = false;
-				form.StartPosition = FormStartPosition.CenterParent;
+				form.StartPosition = FormStartPosition.CenterScreen;
 				form.ClientSize = new Size(384, 104);
 				form.Controls.AddRange(new Control[] { label, account, ok, cancel });
 				form.AcceptButton = ok;

@@ -122,6 +122,7 @@ namespace Crownwood.DotNetMagic.Controls
 			foreach (Button b in new Button[] { close, cancel, next, back })
 			{
 				b.AutoSize = true;
+				b.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 				b.MinimumSize = new Size(75, 23);
 				buttons.Controls.Add(b);
 			}
