@@ -151,7 +151,6 @@ namespace Wave.Preboot
             // 
             // okButton
             // 
-            this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
             resources.ApplyResources(this.okButton, "okButton");
             this.okButton.Name = "okButton";
             this.okButton.Click += new System.EventHandler(this.okButton_Click);
@@ -251,8 +250,6 @@ namespace Wave.Preboot
                 {
                     WaitCardForm waitForm = new WaitCardForm(10000, cred);
                     waitForm.ShowDialog();
-                    // okButton carries DialogResult.OK, so resetting to None is what keeps the
-                    // form from closing.
                     this.DialogResult = DialogResult.None;
                 }
                 else if ((status & IsTorritixCard) != IsTorritixCard)
