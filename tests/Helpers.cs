@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Security.Principal;
+using System.Threading;
 using System.Windows.Forms;
 using NUnit.Framework;
 using Stubs;
@@ -23,6 +25,8 @@ namespace Wave.Preboot.tests.automated
             stateFolder = Path.Combine(Path.GetTempPath(), "preboot-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(stateFolder);
             Environment.SetEnvironmentVariable("PREBOOT_STUB_STATE", stateFolder);
+            // the test runner set its own principal; the program's admin checks need the Windows one
+            Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
         }
 
         [TearDown]
@@ -51,7 +55,7 @@ namespace Wave.Preboot.tests.automated
         public readonly List<string> Texts = new List<string>();
         private readonly Queue<Action<Form>> answers;
         private readonly HashSet<Form> seen = new HashSet<Form>();
-        private readonly Timer timer = new Timer();
+        private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 
         public DialogAnswerer(params Action<Form>[] answers)
         {

@@ -3,6 +3,7 @@
 # Xvfb (the first-commit tests in namespace Wave.Preboot.tests need a person and are left out).
 set -euo pipefail
 cd "$(dirname "$0")/.."
+dotnet build stubs/uew/uew.csproj -nologo -v q
 dotnet build examples/Example.csproj -nologo -v q
 dotnet build tests/Tests.csproj -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
