@@ -78,7 +78,19 @@ namespace Wave.Preboot.tests.automated
                 Texts.Add(TextOf(form));
                 Action<Form> answer = answers.Count > 0 ? answers.Dequeue() : Result(DialogResult.Cancel);
                 // run after this tick, so a dialog that the answer opens is answered too
-                form.BeginInvoke(answer, form);
+                form.BeginInvoke((Action)(() =>
+                {
+                    try
+                    {
+                        answer(form);
+                    }
+                    catch (Exception ex)
+                    {
+                        // a wrong dialog fails the test instead of hanging the run
+                        Texts.Add("answer failed: " + ex.Message);
+                        form.DialogResult = DialogResult.Cancel;
+                    }
+                }));
             }
         }
 
