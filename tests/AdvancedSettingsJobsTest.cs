@@ -122,6 +122,10 @@ namespace Wave.Preboot.tests.automated
             Run(Settings, Act(f =>
             {
                 Activate(f);
+                // a person switches to German while the dialog is open: the window system tells the form
+                SetState("keyboard", "current", "00000407");
+                typeof(Form).GetMethod("OnInputLanguageChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f,
+                    new object[] { new InputLanguageChangedEventArgs(new System.Globalization.CultureInfo("de-DE"), 0) });
                 layout = State("keyboard", "current");
                 shown = string.Join(" ", ((TabControl)DialogAnswerer.Find(f, "tabControl1")).TabPages.Cast<TabPage>().Select(p => p.Name));
             }));
