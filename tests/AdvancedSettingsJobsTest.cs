@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Security.Principal;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -23,14 +22,9 @@ namespace Wave.Preboot.tests.automated
         // the DialogResult of each acted-on form as it closed, in closing order
         readonly List<DialogResult> closedWith = new List<DialogResult>();
 
-        /// <summary>
-        /// NUnit fixes the thread's principal before the code can choose the Windows one it checks
-        /// for the Administrator role (root under Mono).
-        /// </summary>
         [SetUp]
-        public void RunAsWindowsUser()
+        public void ClearClosedWith()
         {
-            Thread.CurrentPrincipal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
             closedWith.Clear();
         }
 
