@@ -4,8 +4,9 @@ using SmartcardManager;
 namespace Wave.Preboot
 {
 	/// <summary>
-	/// the card manager as the credentials WaitCardForm and ResetPinForm poll:
-	/// card status and admin pin check through its own reader and preboot applet
+	/// the card manager as the credentials WaitCardForm polls while CheckAndPromptForCard waits
+	/// (ResetPinForm polls CcredentialsClass): card status and admin pin check through its own
+	/// reader and preboot applet
 	/// </summary>
 	partial class CardManager : Icredentials
 	{
@@ -26,6 +27,7 @@ namespace Wave.Preboot
             return pbapplet != null && pbapplet.VerifyPassword(pin, PasswordType.CardMaintenancePin);
         }
 
+        // called by CheckForReader once a reader is found: its card events go to OnCardInserted/OnCardRemoved
         private void HookupEvents ()
         {
             cardReaderclass = cardrdr as CCardReaderClass;

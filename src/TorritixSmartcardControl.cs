@@ -127,6 +127,9 @@ namespace Wave.Preboot
 
 		private void pinButton_Click(object sender, EventArgs e)
 		{
+			InitializeButtons();
+			if (applet == null)
+				return;
 			PasswordType type = (PasswordType)((Control)sender).Tag;
 			Form f;
 			if (applet.isPasswordSet(type))

@@ -893,7 +893,7 @@ namespace Wave.Preboot {
             {
                 // The smartcard check reads the page-wide auth type, not the row's type. Without a
                 // card, nothing is changed.
-                if (this.prebootManager.getAuthType() == "Smartcard")
+                if (this.prebootManager.getAuthType() == Resource.strSmartcard)
                 {
                     cardManager = new CardManager();
                     if (!cardManager.CheckAndPromptForCard())
