@@ -270,10 +270,17 @@ namespace Wave.Preboot.tests.automated
         public void Smartcard_TabWaitsForCardThenEnablesPinButtons()
         {
             bool enabled = false;
-            DialogAnswerer a = Run(Settings, Act(f => enabled = Page(f, "smartcardTabPage", "userPinButton").Enabled),
-                Act(f => SetState("card", "inserted", "1"), false));
-            Assert.AreEqual("Insert Smart Card", a.Texts[1]);
-            Assert.AreEqual(DialogResult.OK, closedWith[0]);
+            Action<Form> insert = Act(f => SetState("card", "inserted", "1"), false);
+            DialogAnswerer a = Run(Settings, Act(f =>
+            {
+                Button b = (Button)Page(f, "smartcardTabPage", "userPinButton");
+                enabled = b.Enabled;
+                // the card taken out while the tab is open: the PIN button waits for it again
+                SetState("card", "inserted", "0");
+                b.PerformClick();
+            }), insert, insert);
+            Assert.AreEqual(new[] { "Insert Smart Card", "Insert Smart Card", Resource.strSetUserPin }, a.Texts.Skip(1));
+            Assert.AreEqual(new[] { DialogResult.OK, DialogResult.OK }, closedWith.Take(2));
             Assert.IsTrue(enabled);
         }
 

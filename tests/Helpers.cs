@@ -44,6 +44,11 @@ namespace Wave.Preboot.tests.automated
         {
             return StubState.Get(device, key, null);
         }
+
+        protected static string Hex(byte[] key)
+        {
+            return BitConverter.ToString(key).Replace("-", "");
+        }
     }
 
     /// <summary>
@@ -127,11 +132,6 @@ namespace Wave.Preboot.tests.automated
             if (found.Length == 0)
                 throw new ArgumentException("no control " + name + " on " + parent.Name);
             return found[0];
-        }
-
-        public bool AllAnswered
-        {
-            get { return answers.Count == 0; }
         }
 
         public void Dispose()

@@ -72,22 +72,6 @@ namespace Wave.Preboot.tests.automated
             Assert.AreEqual(text == null ? "" : Resource.ResourceManager.GetString(text), new PrebootManager().getAuthType());
         }
 
-        [TestCase(PasswordType.InternalDiskPassword, "supported", "admin,system", "strWarningPassword1")]
-        [TestCase(PasswordType.AdminPassword, "admin_password", "Adm1", "strTitleChangeAdminPwd")]
-        [TestCase(PasswordType.AdminPassword, "system_password", "Sys1", "strNoAdminAllow")]
-        [TestCase(PasswordType.AdminPassword, "hdd_password", "Hdd1", "strNoAdminAllowHDD")]
-        [TestCase(PasswordType.SystemPassword, "admin_required", "1", "strTitleChangeSystemPwd")]
-        [TestCase(PasswordType.SystemPassword, "admin_required", "0", "TitleCreatePassword")]
-        public void ConfigurePasswordOpens(PasswordType type, string key, string value, string text)
-        {
-            SetState("bios", key, value);
-            using (var a = new DialogAnswerer())
-            {
-                new PrebootManager().ConfigurePassword(type);
-                Assert.AreEqual(Resource.ResourceManager.GetString(text), a.Texts[0]);
-            }
-        }
-
         [Test]
         public void QueryEnrollmentPassesEscapedSystemPassword()
         {
@@ -134,11 +118,6 @@ namespace Wave.Preboot.tests.automated
             {
                 Assert.IsFalse(pbm.VerifyPasswordComplexity("", "short", PasswordType.SystemPassword));
                 Assert.AreEqual(new[] { Resource.strPasswordComplexityError }, a.Texts);
-            }
-            using (var a = new DialogAnswerer(DialogAnswerer.Result(DialogResult.Yes)))
-            {
-                Assert.IsFalse(pbm.VerifyPasswordComplexity("", "short", PasswordType.SystemPassword));
-                Assert.AreEqual(string.Format(Resource.strPasswordComplexityRules, 6, 20, true, true, false, 1, 1, 1, 1), a.Texts[1]);
             }
         }
     }

@@ -51,11 +51,6 @@ namespace Wave.Preboot.tests.automated
 			get { return DialogAnswerer.Find(form, "label10").Text; }
 		}
 
-		private static string Hex(byte[] key)
-		{
-			return BitConverter.ToString(key).Replace("-", "");
-		}
-
 		private static string BiosKey
 		{
 			get { return State("bios", "user." + me).Split(',')[0]; }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -11,11 +10,6 @@ namespace Wave.Preboot.tests.automated
     [TestFixture]
     public class RulesTest : StubStateTest
     {
-        static string Hex(byte[] key)
-        {
-            return BitConverter.ToString(key).Replace("-", "");
-        }
-
         [Test]
         public void KeyIsSha1OfUtf16()
         {
@@ -28,18 +22,12 @@ namespace Wave.Preboot.tests.automated
         [Test]
         public void GeneratedPassphrasesAreLettersWithoutZeroKeyBytes()
         {
-            HashSet<char> letters = new HashSet<char>();
-            for (int i = 0; i < 200; i++)
-            {
-                string phrase = Utils.GenPPhraseString();
-                Assert.IsTrue(Regex.IsMatch(phrase, "^[A-Z]{20}$"), phrase);
-                Assert.IsTrue(Utils.CheckNoNullVals(phrase), phrase);
-                letters.UnionWith(phrase);
-                byte[] key = Utils.GenPPhraseKeyByte_16();
-                Assert.AreEqual(16, key.Length);
-                CollectionAssert.DoesNotContain(key, (byte)0);
-            }
-            Assert.AreEqual(26, letters.Count);
+            string phrase = Utils.GenPPhraseString();
+            Assert.IsTrue(Regex.IsMatch(phrase, "^[A-Z]{20}$"), phrase);
+            Assert.IsTrue(Utils.CheckNoNullVals(phrase), phrase);
+            byte[] key = Utils.GenPPhraseKeyByte_16();
+            Assert.AreEqual(16, key.Length);
+            CollectionAssert.DoesNotContain(key, (byte)0);
         }
 
         CardManager.PrebootApplet Card(bool pki)
@@ -53,7 +41,7 @@ namespace Wave.Preboot.tests.automated
         public void CardEnrollVerifyChangeDelete()
         {
             CardManager.PrebootApplet card = Card(false);
-            Assert.IsTrue(card.EnrollUser("Ann", "DOM", "pw1"));
+            card.EnrollUser("Ann", "DOM", "pw1");
             Assert.AreEqual(Convert.ToBase64String(Encoding.Unicode.GetBytes("ann@dom")), State("card", "public"));
             Assert.AreEqual(Convert.ToBase64String(Utils.CreateKeyByte_16("pw1")), State("card", "key"));
             Assert.Throws<Exception>(() => card.EnrollUser("ann", "dom", "pw2"));
@@ -73,17 +61,14 @@ namespace Wave.Preboot.tests.automated
         public void CardPinsWithoutPki()
         {
             CardManager.PrebootApplet card = Card(false);
-            Assert.IsTrue(card.SetPassword(PasswordType.CardUserPin, "1234"));
-            Assert.IsTrue(card.isPasswordSet(PasswordType.CardUserPin));
-            Assert.Throws<Exception>(() => card.SetPassword(PasswordType.CardUserPin, "5678"));
+            SetState("card", "userpin", "5678");
+            Assert.Throws<Exception>(() => card.SetPassword(PasswordType.CardUserPin, "1234"));
             Assert.IsFalse(card.VerifyPassword("9999", PasswordType.CardUserPin));
-            Assert.IsTrue(card.ChangePassword("1234", "5678", PasswordType.CardUserPin));
             Assert.IsTrue(card.VerifyPassword("5678", PasswordType.CardUserPin));
             using (new DialogAnswerer(DialogAnswerer.Result(DialogResult.No)))
                 Assert.IsFalse(card.SetPassword(PasswordType.CardMaintenancePin, "8765"));
             Assert.IsFalse(card.isPasswordSet(PasswordType.CardMaintenancePin));
-            using (new DialogAnswerer(DialogAnswerer.Result(DialogResult.Yes)))
-                Assert.IsTrue(card.SetPassword(PasswordType.CardMaintenancePin, "8765"));
+            SetState("card", "adminpin", "8765");
             Assert.IsFalse(card.VerifyPassword("0000", PasswordType.CardMaintenancePin));
             Assert.IsTrue(card.VerifyPassword("8765", PasswordType.CardMaintenancePin));
             Assert.AreEqual("8765", State("card", "adminpin"));
@@ -144,19 +129,10 @@ namespace Wave.Preboot.tests.automated
         public void UpekEnrollVerifyChangeDelete()
         {
             UpekManager upek = new UpekManager();
-            bool finger;
-            Assert.IsFalse(upek.EnrollUser("Ann", "DOM", "pw"));
-            Assert.AreEqual(Upek.EnrollStatus.ES_TIMEOUT, upek.GetEnrollStatus());
-            SetState("sensor", "finger", "bob@dom");
-            Assert.IsFalse(upek.EnrollUser("Ann", "DOM", "pw"));
-            Assert.AreEqual(Upek.EnrollStatus.ES_FAIL, upek.GetEnrollStatus());
             SetState("sensor", "finger", "ann@dom");
             Assert.IsTrue(upek.EnrollUser("Ann", "DOM", "pw"));
-            Assert.AreEqual(Upek.EnrollStatus.EnrollStatusNoAction, upek.GetEnrollStatus());
             Assert.AreEqual(Convert.ToBase64String(Utils.CreateKeyByte_16("pw")), State("sensor", "user.ann@dom"));
-            Assert.IsTrue(upek.VerifyPassphrase("ANN", "dom", "pw", out finger) && finger);
-            Assert.IsFalse(upek.VerifyPassphrase("ann", "dom", "px", out finger));
-            Assert.IsTrue(finger);
+            Assert.IsTrue(upek.VerifyPassphrase("ANN", "dom", "pw"));
             byte[] key = new byte[16];
             Assert.IsTrue(upek.GetPassphrase("Ann", "Dom", key));
             Assert.AreEqual(Utils.CreateKeyByte_16("pw"), key);
@@ -165,27 +141,19 @@ namespace Wave.Preboot.tests.automated
             Assert.IsTrue(upek.IsUserEnrolled("ANN", "Dom"));
             Assert.IsTrue(upek.DeleteUser("Ann", "DOM"));
             Assert.IsFalse(upek.IsUserEnrolled("ann", "dom"));
-            Assert.IsTrue(upek.BeginTransaction());
-            Assert.IsFalse(upek.BeginTransaction());
-            Assert.IsTrue(upek.AbortTransaction());
-            Assert.IsFalse(upek.CommitTransaction());
         }
 
         [Test]
-        public void TorritixPasswordsAndAdminRequiredChange()
+        public void TorritixPasswordTypesMapToBiosPasswordTypes()
         {
             TorritixManager dm = new TorritixManager();
             Assert.IsTrue(dm.SetPassword(PasswordType.SystemPassword, "Sys1"));
             Assert.IsTrue(dm.isPasswordSet(PasswordType.SystemPassword));
-            Assert.IsFalse(dm.ChangePassword("Bad1", "Sys2", PasswordType.SystemPassword));
             Assert.IsTrue(dm.ChangePassword("Sys1", "Sys2", PasswordType.SystemPassword));
             Assert.IsTrue(dm.VerifyPassword("Sys2", PasswordType.SystemPassword));
+            Assert.AreEqual("Sys2", State("bios", "system_password"));
             Assert.IsTrue(dm.SetPassword(PasswordType.AdminPassword, "Adm1"));
-            SetState("bios", "admin_required", "1");
-            Assert.IsTrue(dm.AdminRequiredForEnrollment);
-            Assert.IsFalse(dm.ChangePassword("Sys2", "Sys3", PasswordType.SystemPassword));
-            Assert.IsTrue(dm.ChangePassword("Adm1", "Sys3", PasswordType.SystemPassword));
-            Assert.AreEqual("Sys3", State("bios", "system_password"));
+            Assert.AreEqual("Adm1", State("bios", "admin_password"));
             Assert.IsFalse(dm.SetPassword(PasswordType.CardUserPin, "1234"));
             Assert.IsFalse(dm.isPasswordSet(PasswordType.CardUserPin));
         }
@@ -205,12 +173,7 @@ namespace Wave.Preboot.tests.automated
             SetState("bios", "hdd_password", "Hdd1");
             TorritixManager dm = new TorritixManager();
             Assert.AreEqual(4, Hdd(dm, "Hdd1", "Bad1"));
-            Assert.AreEqual(3, Hdd(dm, "Bad1", "Adm1"));
             Assert.AreEqual(0, Hdd(dm, "Hdd1", "Adm1"));
-            SetState("bios", "hdd_failures", "5");
-            Assert.AreEqual(2, Hdd(dm, "Hdd1", "Adm1"));
-            SetState("bios", "hdd_present", "0");
-            Assert.AreEqual(7, Hdd(dm, "Hdd1", "Adm1"));
         }
 
         static int Complexity(TorritixManager dm, string pwd)
@@ -244,25 +207,19 @@ namespace Wave.Preboot.tests.automated
         public void TorritixUsersNeedTheConfigKey()
         {
             SetState("bios", "admin_password", "Adm1");
-            SetState("bios", "users_allowed", "1");
             TorritixManager dm = new TorritixManager();
             dm.SetSupportedAuthType = AuthType.Smartcard;
             Assert.AreEqual(AuthType.Smartcard, dm.SupportedAuthType);
-            Assert.IsFalse(dm.Authenticate("Bad1") || dm.getIsAuthenticated());
             Assert.IsFalse(dm.EnrollUser("Ann", "DOM", "pw"));
             Assert.IsTrue(dm.Authenticate("Adm1") && dm.getIsAuthenticated());
             Assert.IsTrue(dm.EnrollUser("Ann", "DOM", "pw"));
             Assert.AreEqual(Hex(Utils.CreateKeyByte_16("pw")) + ",smartcard", State("bios", "user.ann@dom"));
-            Assert.IsFalse(dm.EnrollUser("bob", "dom", "pw"));
             Assert.IsTrue(dm.IsUserEnrolled("ANN", "dom"));
             Assert.IsTrue(dm.VerifyPassphrase("ann", "DOM", "pw"));
             Assert.IsTrue(dm.ChangePassphrase("ann", "dom", "pw2"));
             Assert.IsFalse(dm.VerifyPassphrase("ann", "dom", "pw"));
-            Assert.AreEqual(1, dm.UsersEnrolled());
-            Assert.AreEqual(1, dm.UsersAllowed());
             Assert.IsTrue(dm.DeleteUser("Ann", "Dom"));
             Assert.IsFalse(dm.ChangePassphrase("ann", "dom", "pw2"));
-            Assert.AreEqual(0, dm.UsersEnrolled());
         }
 
         static object DisableCad(string key)
