@@ -82,13 +82,13 @@ namespace Wave.Preboot
         public static extern bool CloseHandle(IntPtr handle);
 
         [DllImport("user32.dll")]
-        private static extern long LoadKeyboardLayout(string pwszKLID, uint Flags);
+        private static extern IntPtr LoadKeyboardLayout(string pwszKLID, uint Flags);
 
         [DllImport("user32.dll")]
         private static extern long GetKeyboardLayoutName(System.Text.StringBuilder pwszKLID);
 
         [DllImport("user32.dll")]
-        private static extern long GetKeyboardLayout(uint idThread);
+        private static extern IntPtr GetKeyboardLayout(uint idThread);
 
         [DllImport("SecureLoginSupport.dll")]
         public static extern int GetState();
@@ -194,7 +194,7 @@ namespace Wave.Preboot
         public bool LoadEnglishLayout()
         {
             // LoadKeyboardLayout returns a nonzero HKL on success and zero on failure.
-            if (PrebootManager.LoadKeyboardLayout(PrebootManager.LANG_EN_US, PrebootManager.KLF_ACTIVATE + PrebootManager.KLF_REPLACELANG + PrebootManager.KLF_SETFORPROCESS) != 0)
+            if (PrebootManager.LoadKeyboardLayout(PrebootManager.LANG_EN_US, PrebootManager.KLF_ACTIVATE + PrebootManager.KLF_REPLACELANG + PrebootManager.KLF_SETFORPROCESS) != IntPtr.Zero)
                 return true;
             else
                 return false;
@@ -202,7 +202,7 @@ namespace Wave.Preboot
 
         public bool LoadPreviousLayout()
         {
-            if (PrebootManager.LoadKeyboardLayout(prevLayout, PrebootManager.KLF_ACTIVATE + PrebootManager.KLF_REPLACELANG + PrebootManager.KLF_SETFORPROCESS) != 0)
+            if (PrebootManager.LoadKeyboardLayout(prevLayout, PrebootManager.KLF_ACTIVATE + PrebootManager.KLF_REPLACELANG + PrebootManager.KLF_SETFORPROCESS) != IntPtr.Zero)
                 return true;
             else
                 return false;
@@ -214,7 +214,7 @@ namespace Wave.Preboot
             Trace.WriteLine("GetCurrentLayoutName() = " + GetCurrentLayoutName());
 
             // Thread id 0 means the layout of the calling thread.
-            UInt64 hkl = (UInt64)PrebootManager.GetKeyboardLayout(0);
+            UInt64 hkl = (UInt64)PrebootManager.GetKeyboardLayout(0).ToInt64();
             // The low word of the HKL is the language id. For example, HKL 0x04090409 gives
             // 0x0409, which is 1033.
             UInt32 lang = (UInt32)(hkl & 0xffffffff) & 0x0000ffff;
@@ -444,6 +444,7 @@ namespace Wave.Preboot
                 {
                     Wave.Globalization.MessageBox.Show(Resource.strNonAdminPrivilege1, Resource.strPBM);
                 }
+                f.Dispose();
             }
             catch (Exception e)
             {
@@ -456,6 +457,7 @@ namespace Wave.Preboot
         {
             AdvancedSettings dlg = new AdvancedSettings();
             dlg.ShowDialog();
+            dlg.Dispose();
         }
 
         public bool isPasswordSet(PasswordType type)
@@ -783,6 +785,7 @@ namespace Wave.Preboot
                 p.Start();
                 // Blocks the calling thread, including the UI, until the wizard exits.
                 p.WaitForExit();
+                p.Dispose();
                 Environment.CurrentDirectory = path;
             }
             catch (Exception e)

@@ -339,6 +339,7 @@ namespace Wave.Preboot
             catch (Exception ex)
             {
                 PrebootLog.GetLog().WriteError(ex.StackTrace);
+                this.DialogResult = DialogResult.Abort;
             }
 
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 
 namespace Wave.Preboot
 {
@@ -20,9 +21,9 @@ namespace Wave.Preboot
             {
                 Object pluginSupportObject = Utils.COMCreateObject("TdmUserInterface.CPluginInfo");
 
-                // The object is used only if it exposes IPbmPluginHelper, which carries the member
-                // invoked below.
-                if (pluginSupportObject != null && (pluginSupportObject.GetType().GetInterface("IPbmPluginHelper") != null))
+                // The object is used if it is a COM object, whose members are reached by late
+                // binding, or if it exposes IPbmPluginHelper, which carries the member invoked below.
+                if (pluginSupportObject != null && (Marshal.IsComObject(pluginSupportObject) || pluginSupportObject.GetType().GetInterface("IPbmPluginHelper") != null))
                 {
                     Type type = pluginSupportObject.GetType();
                     Object resultObj = type.InvokeMember("IsPrimarySecurityEnabled", System.Reflection.BindingFlags.InvokeMethod,
@@ -51,7 +52,7 @@ namespace Wave.Preboot
             {
                 Object pluginSupportObject = Utils.COMCreateObject("TdmUserInterface.CPluginInfo");
 
-                if (pluginSupportObject != null && (pluginSupportObject.GetType().GetInterface("IPbmPluginHelper") != null))
+                if (pluginSupportObject != null && (Marshal.IsComObject(pluginSupportObject) || pluginSupportObject.GetType().GetInterface("IPbmPluginHelper") != null))
                 {
                     Type type = pluginSupportObject.GetType();
                     Object resultObj = type.InvokeMember("IsPrimaryInitialized", System.Reflection.BindingFlags.InvokeMethod,

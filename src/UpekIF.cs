@@ -228,6 +228,11 @@ namespace Wave.Preboot
 
             } while ( !loop && trycnt <= 4 );
 
+            // The object was made only to see that it works, so it is released at once.
+            if (obj != null && System.Runtime.InteropServices.Marshal.IsComObject(obj))
+            {
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(obj);
+            }
 		    return obj != null;
 	    }
 

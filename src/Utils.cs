@@ -17,6 +17,7 @@ namespace Wave.Preboot
         {
             SHA1 SHA1CSP = new SHA1CryptoServiceProvider();
             byte[] hash = SHA1CSP.ComputeHash(Encoding.Unicode.GetBytes(passphrase));
+            SHA1CSP.Clear();
             byte[] key = new byte[16];
             for (int i = 0; i < 16; ++i)
                 key[i] = hash[i];
@@ -73,6 +74,8 @@ namespace Wave.Preboot
                     pPhrase[i] = temp[i];
             }
             while (!CheckNoNullVals(pPhrase));
+            SHA1CSP.Clear();
+            rng.Dispose();
             return pPhrase;
         }
 
@@ -114,6 +117,7 @@ namespace Wave.Preboot
                 ch = Convert.ToChar(65 + one[0] % 26);
                 builder.Append(ch);
             }
+            rng.Dispose();
             return builder.ToString();
         }
 

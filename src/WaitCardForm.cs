@@ -21,6 +21,7 @@ namespace Wave.Preboot
         private WaitForCardDelegate wait;
         private delegate void WaitForCardDelegate(int time);
         private delegate void ShowProgressDelegate(int totalTicks, int ticksSoFar);
+        private delegate void SetResultDelegate(DialogResult result);
 
         const int ReaderAvailable = 1;
         const int CardInserted = 3;
@@ -56,6 +57,20 @@ namespace Wave.Preboot
             {
                 ShowProgressDelegate show = ShowProgress;
                 this.BeginInvoke(show, new object[] { totalTicks, ticksSoFar });
+            }
+        }
+
+        private void SetResult(DialogResult result)
+        {
+            // Like ShowProgress: the worker thread posts the result to the UI thread.
+            if (!InvokeRequired)
+            {
+                DialogResult = result;
+            }
+            else
+            {
+                SetResultDelegate set = SetResult;
+                this.BeginInvoke(set, new object[] { result });
             }
         }
         /// <summary>
@@ -158,10 +173,15 @@ namespace Wave.Preboot
             // runs and the result is Cancel.
             for( tsec = time/msec; tick < tsec; ++tick ) 
             {
+                // The dialog was closed, for example by Cancel: polling stops.
+                if( IsDisposed || DialogResult != DialogResult.None )
+                {
+                    return;
+                }
                 // Any status at or above CardInserted counts, and that includes IsTorritixCard.
                 if( Cred.GetCurrentSCStatus() >= CardInserted || tick == tsec ) 
                 {
-                    DialogResult = DialogResult.OK;
+                    SetResult(DialogResult.OK);
                     return;
                 }
 
@@ -169,7 +189,7 @@ namespace Wave.Preboot
                 ShowProgress(tsec, tick);
             }
             // A timeout ends the same way as pressing the Cancel button.
-            DialogResult = DialogResult.Cancel;
+            SetResult(DialogResult.Cancel);
         }
         private void CancelButton_Click(object sender, System.EventArgs e)
         {

@@ -57,6 +57,7 @@ namespace Wave.Preboot
                 }
 
                 key.SetValue(sDisableCad, nDisableCad, RegistryValueKind.DWord);
+                key.Close();
                 
                 //WinLogon reg
                 key = Registry.LocalMachine.OpenSubKey(sWinLogonReg, true);
@@ -68,6 +69,7 @@ namespace Wave.Preboot
                 }
 
                 key.SetValue(sDisableCad, nDisableCad > 0 ? 1 : 0);
+                key.Close();
 
                 bRes = true;
             }

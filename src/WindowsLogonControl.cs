@@ -44,8 +44,8 @@ namespace Wave.Preboot
 					enableLogonCheckBox.Visible = true;
 					enableLogonCheckBox.Enabled = false;
 				}
-				// This runs after the admin check, so the policy's second flag decides Enabled in
-				// the end.
+				// This runs after the admin check; the policy's second flag can still take Enabled
+				// away from an admin.
 				GetAppSettings();
 			}
 			catch (Exception except)
@@ -158,7 +158,7 @@ namespace Wave.Preboot
 				{
 					enableLogonCheckBox.Checked = false;
 				}
-				if (bValue2)
+				if (bValue2 && prebootManager.checkAdminPrivilege())
 				{
 					enableLogonCheckBox.Enabled = true;
 				}
@@ -228,10 +228,11 @@ namespace Wave.Preboot
 						// Turn DisableCAD ON
 						WavePolicyHelper.TurnVistaDisableCADOn();
 					}
-					else
+					else if (bEnableLogon)
 					{
 						// Each on and off call adjusts the shared count in the Wave key, so every
-						// on must be balanced by an off.
+						// on must be balanced by an off: only a policy that was already on may
+						// have made one.
 						WavePolicyHelper.TurnVistaDisableCADOff();
 					}
 				}
@@ -239,7 +240,8 @@ namespace Wave.Preboot
 				{
                     // SSO DISABLED SO UNSET CAD.
                     ((PBMCredentialManager.IAutoLogonPolicy)autoLogon).SetSSOPolicy(false);
-					if (WavePolicyHelper.IsVistaOS())
+					// Only balances the on that enabling made, with the login manager enabled.
+					if (WavePolicyHelper.IsVistaOS() && new LoginManagerClass().GetState() != (int)LoginManagerState.LOGIN_MANAGER_STATE_DISABLED)
 					{
 						// Turn DisableCAD OFF
 						WavePolicyHelper.TurnVistaDisableCADOff();

@@ -169,6 +169,27 @@ namespace Wave.Preboot.tests.automated
         }
 
         [Test]
+        public void WindowsLogon_TickWithLoginManagerLeftDisabledKeepsOtherDisableCadRequests()
+        {
+            Registry.LocalMachine.CreateSubKey(WaveKey).SetValue("DisableCAD", 1);
+            try
+            {
+                Run(Settings, Act(f =>
+                {
+                    CheckBox box = (CheckBox)DialogAnswerer.Find(f, "enableLogonCheckBox");
+                    box.Focus();
+                    box.Checked = true;
+                    box.Checked = false;
+                }), No);
+                Assert.AreEqual(1, Registry.LocalMachine.OpenSubKey(WaveKey).GetValue("DisableCAD"));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(WaveKey);
+            }
+        }
+
+        [Test]
         public void WindowsLogon_ShowsStoredPolicyLockedWhenNotChangeable()
         {
             SetState("bios", "sso_enabled", "1");
@@ -269,8 +290,13 @@ namespace Wave.Preboot.tests.automated
         [Test]
         public void Smartcard_TabWaitsForCardThenEnablesPinButtons()
         {
-            bool enabled = false;
-            Action<Form> insert = Act(f => SetState("card", "inserted", "1"), false);
+            bool enabled = false, closedOnUiThread = true;
+            Thread ui = Thread.CurrentThread;
+            Action<Form> insert = Act(f =>
+            {
+                f.FormClosing += (s, e) => closedOnUiThread &= Thread.CurrentThread == ui;
+                SetState("card", "inserted", "1");
+            }, false);
             DialogAnswerer a = Run(Settings, Act(f =>
             {
                 Button b = (Button)Page(f, "smartcardTabPage", "userPinButton");
@@ -281,6 +307,7 @@ namespace Wave.Preboot.tests.automated
             }), insert, insert);
             Assert.AreEqual(new[] { "Insert Smart Card", "Insert Smart Card", Resource.strSetUserPin }, a.Texts.Skip(1));
             Assert.AreEqual(new[] { DialogResult.OK, DialogResult.OK }, closedWith.Take(2));
+            Assert.IsTrue(closedOnUiThread, "the wait form was closed from its polling thread");
             Assert.IsTrue(enabled);
         }
 

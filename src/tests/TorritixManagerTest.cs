@@ -99,9 +99,11 @@ namespace Wave.Preboot.tests
                 Wave.DsObjectPickerDialog.DsObjectPickerDialog dlg = new Wave.DsObjectPickerDialog.DsObjectPickerDialog();
                 dlg.DoModal(GetDesktopWindow());
                 AuthenticateUser();
-                EnterPassword pwd = new EnterPassword("Enter the user's passphrase:");
-                pwd.ShowDialog();
-                Assert.IsTrue(enroller.VerifyPassphrase(dlg.User, dlg.Domain, pwd.EnteredData));
+                using (EnterPassword pwd = new EnterPassword("Enter the user's passphrase:"))
+                {
+                    pwd.ShowDialog();
+                    Assert.IsTrue(enroller.VerifyPassphrase(dlg.User, dlg.Domain, pwd.EnteredData));
+                }
             }
             catch (Exception ex)
             {
@@ -131,43 +133,53 @@ namespace Wave.Preboot.tests
         [Test]
         public void AuthenticateUser()
         {
-            EnterPassword pwd = new EnterPassword("Enter password for config key:");
-            pwd.ShowDialog();
-            Assert.IsTrue(this.dm.Authenticate(pwd.EnteredData));
+            using (EnterPassword pwd = new EnterPassword("Enter password for config key:"))
+            {
+                pwd.ShowDialog();
+                Assert.IsTrue(this.dm.Authenticate(pwd.EnteredData));
+            }
         }
 
         [Test]
         public void AuthenticateUserFailure()
         {
-            EnterPassword pwd = new EnterPassword("Enter incorrect password for config key:");
-            pwd.ShowDialog();
-            Assert.IsFalse(this.dm.Authenticate(pwd.EnteredData));
+            using (EnterPassword pwd = new EnterPassword("Enter incorrect password for config key:"))
+            {
+                pwd.ShowDialog();
+                Assert.IsFalse(this.dm.Authenticate(pwd.EnteredData));
+            }
         }
 
         [Test]
         public void ChangeSystemPassword()
         {
-            ChangePassword pwd = new ChangePassword("Change System Password:");
-            pwd.ShowDialog();
-            // Whether this succeeds depends on the old password matching the one currently set for
-            // this type.
-            Assert.IsTrue(dm.ChangePassword(pwd.OldPassword, pwd.NewPassword, PasswordType.SystemPassword));
+            using (ChangePassword pwd = new ChangePassword("Change System Password:"))
+            {
+                pwd.ShowDialog();
+                // Whether this succeeds depends on the old password matching the one currently set
+                // for this type.
+                Assert.IsTrue(dm.ChangePassword(pwd.OldPassword, pwd.NewPassword, PasswordType.SystemPassword));
+            }
         }
 
         [Test]
         public void ChangeAdminPassword()
         {
-            ChangePassword pwd = new ChangePassword("Change Admin Password:");
-            pwd.ShowDialog();
-            Assert.IsTrue(dm.ChangePassword(pwd.OldPassword, pwd.NewPassword, PasswordType.AdminPassword));
+            using (ChangePassword pwd = new ChangePassword("Change Admin Password:"))
+            {
+                pwd.ShowDialog();
+                Assert.IsTrue(dm.ChangePassword(pwd.OldPassword, pwd.NewPassword, PasswordType.AdminPassword));
+            }
         }
 
         [Test]
         public void ChangeDrivePassword()
         {
-            ChangePassword pwd = new ChangePassword("Change Disk Password:");
-            pwd.ShowDialog();
-            Assert.IsTrue(dm.ChangePassword(pwd.OldPassword, pwd.NewPassword, PasswordType.InternalDiskPassword));
+            using (ChangePassword pwd = new ChangePassword("Change Disk Password:"))
+            {
+                pwd.ShowDialog();
+                Assert.IsTrue(dm.ChangePassword(pwd.OldPassword, pwd.NewPassword, PasswordType.InternalDiskPassword));
+            }
         }
 
         /// <summary>

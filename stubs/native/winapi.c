@@ -86,14 +86,14 @@ int GetKeyboardLayoutName(char *klid)
     return 1;
 }
 
-int64_t GetKeyboardLayout(unsigned int thread)
+intptr_t GetKeyboardLayout(unsigned int thread)
 {
     char current[64];
     read_key("current", current, sizeof current, "00000409");
     return hkl_of(strtoul(current, NULL, 16));
 }
 
-int64_t LoadKeyboardLayout(const char *klid, unsigned int flags)
+intptr_t LoadKeyboardLayout(const char *klid, unsigned int flags)
 {
     char installed[1024], name[9], *item, *rest;
     unsigned long wanted;

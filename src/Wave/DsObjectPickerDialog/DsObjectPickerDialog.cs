@@ -205,6 +205,8 @@ namespace Wave.DsObjectPickerDialog
 
             // Initialize the dialog.
             iDsop.Initialize(ref initInfo);
+            // Initialize has taken its copy of the scope.
+            Marshal.FreeHGlobal(pScopeInfos);
 
             return iDsop;
         }
