@@ -165,9 +165,9 @@ namespace Wave.Preboot{
 						}
 						if(!wizardControl.WizardPages.Contains(InsertSmartcardPage))
 						{
-							// The card page is placed just before the logon page, which must still
-							// be in the list at this point. It is removed only afterwards.
-							wizardControl.WizardPages.Insert(wizardControl.WizardPages.IndexOf(SmartcardSSOPage), InsertSmartcardPage);
+							// The card page is placed just before the install page, where it stays
+							// once the logon page is removed below.
+							wizardControl.WizardPages.Insert(wizardControl.WizardPages.IndexOf(EnrollInstallPage), InsertSmartcardPage);
 						}
 					} 
 					catch (SensorNotFoundException ex) 
@@ -1800,7 +1800,9 @@ namespace Wave.Preboot{
 						switch(upekmanager.GetEnrollStatus())
 						{
 							case Upek.EnrollStatus.ES_OTHER :
-								PrebootLog.GetLog().WriteError("Error in logic or error enrolling in BIOS. Enroll FP returned false AND ES_OK!");
+								PrebootLog.GetLog().WriteError("Error in logic or error enrolling in BIOS. Enroll FP returned false AND ES_OTHER!");
+								enrollMessenger.errorPicVisible = true;
+								enrollMessenger.label10Text = Resource.strNoEnrollment;
 								break;
 
 							case Upek.EnrollStatus.ES_TIMEOUT :
@@ -2249,14 +2251,14 @@ namespace Wave.Preboot{
 			bool isHDPswdSet = passwordManager.isPasswordSet(PasswordType.InternalDiskPassword);
 
 			// With a system password present, the typed value authenticates the BIOS session.
-			// Otherwise it is only checked against the system password type.
+			// Otherwise only the admin password can be typed here, and it is only checked.
 			if(passwordManager.isPasswordSet(PasswordType.SystemPassword))
 			{
 				adminTrueElseSystem = biosmanager.Authenticate(enterPasswordsPage_AdminPasswordTextBox.Text);
 			}
 			else
 			{
-				adminTrueElseSystem = biosmanager.VerifyPassword(enterPasswordsPage_AdminPasswordTextBox.Text, PasswordType.SystemPassword);
+				adminTrueElseSystem = biosmanager.VerifyPassword(enterPasswordsPage_AdminPasswordTextBox.Text, PasswordType.AdminPassword);
 			}
 
 			int hddPasswordStatus = INTERNAL_ERROR;

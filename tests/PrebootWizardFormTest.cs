@@ -105,6 +105,19 @@ namespace Wave.Preboot.tests.automated
 			Assert.IsEmpty(answerer.Texts);
 		}
 
+		[Test] public void SmartcardUserInBiometricModeGetsCardPage()
+		{
+			SetState("bios", "auth_type", "smartcard");
+			SetState("bios", "user." + me, "00,smartcard");
+			answerer = new DialogAnswerer();
+			form = new PrebootWizardForm("preboot biometric", null, Environment.UserName, Environment.UserDomainName);
+			wizard = (WizardControl)DialogAnswerer.Find(form, "wizardControl");
+			string pages = "";
+			foreach (WizardPage page in wizard.WizardPages)
+				pages += page.Name + " ";
+			Assert.AreEqual("CreateAdminPasswordPage SelectUserPage InsertSmartcardPage EnrollInstallPage EnrollmentStatusPage ", pages);
+		}
+
 		[Test] public void UnknownModeWordThrows()
 		{
 			using (DialogAnswerer a = new DialogAnswerer())
@@ -129,6 +142,23 @@ namespace Wave.Preboot.tests.automated
 			Assert.AreEqual("EnrollmentStatusPage", Page);
 			Assert.AreEqual(Resource.strNoEnrollment, Status);
 			Assert.IsNull(State("sensor", "user." + me));
+		}
+
+		[Test] public void AdminPasswordAloneIsCheckedAsAdmin()
+		{
+			SetState("bios", "admin_password", "Qwerty12");
+			SetState("bios", "admin_required", "1");
+			SetState("sensor", "finger", me);
+			Open("preboot biometric");
+			// an empty box is no admin password, though it equals the unset system password
+			Next("enterPasswordsPage_AdminPasswordTextBox", "");
+			Assert.AreEqual("EnterPasswordsPage", Page);
+			Next("enterPasswordsPage_AdminPasswordTextBox", "Qwerty12");
+			Next("createAdminPassword_enterPasswordTextBox", "Asdf1234", "createAdminPassword_reenterPasswordTextBox", "Asdf1234");
+			Assert.AreEqual("Asdf1234", State("bios", "system_password"));
+			Next();
+			StringAssert.StartsWith(Resource.strSucceedEnroll, Status);
+			Assert.AreEqual(new[] { Resource.strReEnterPwd }, answerer.Texts.ToArray());
 		}
 
 		[Test] public void NoFingerFailsOnStatusPage()
