@@ -50,9 +50,10 @@ namespace Wave.Preboot {
             try
             {
                 // This mutex serializes ReplaceUserInfo, which runs on a thread-pool thread
-                // started from BindUserDataToGrid. The field is static, so every new instance
-                // replaces the one shared by all instances.
-                fillUserMutex = new System.Threading.Mutex ( );
+                // started from BindUserDataToGrid. The field is static, so it is made once, by the
+                // first instance, and shared by all instances.
+                if ( fillUserMutex == null )
+                    fillUserMutex = new System.Threading.Mutex ( );
                 // The two button positions are read here because the designer sets the location
                 // from resources. submitButtonMoveUp is 40 pixels higher; for example, Y 200 gives
                 // 160, which closes the gap left when the hard disk row is hidden.
@@ -447,9 +448,9 @@ namespace Wave.Preboot {
             this.AdminPasswordTextBox.ResetText();
             this.HardDiskPasswordTextBox.ResetText();
 
-            // The button starts enabled here; the TextChanged handler turns it off again once text
-            // is typed.
-            SubmitButton.Enabled = true;
+            // The button starts disabled here; the TextChanged handler turns it on once the boxes
+            // it needs are filled.
+            SubmitButton.Enabled = false;
 
             if (torritixManager.isPasswordSet(PasswordType.AdminPassword))
             {
@@ -464,6 +465,11 @@ namespace Wave.Preboot {
                         {
                             EnterPasswordLabel.Text = Resource.strEnterAdminAndHDDPwd;
                             AdSysPasswordLabel.Text = Resource.strAdminPassword;
+                        }
+                        else
+                        {
+                            EnterPasswordLabel.Text = Resource.strEnterAdminOrSystemPwd;
+                            AdSysPasswordLabel.Text = Resource.strAdminOrSystemPwd;
                         }
                     }
                     else if (!torritixManager.isPasswordSet(PasswordType.InternalDiskPassword))
@@ -519,6 +525,12 @@ namespace Wave.Preboot {
         /// </summary>
         private void BindUserDataToGrid() {
             String txtUserName = null;
+            // Waits for the lookup the last bind started, so it cannot fill the rebuilt list.
+            if (this.aResult != null)
+            {
+                ((FillUserArrayDelegate)this.aResult.AsyncState).EndInvoke(this.aResult);
+                this.aResult = null;
+            }
             this.userDataGrid.TableStyles.Clear();
             this.userDataGrid.Refresh();
             this.userDataGrid.DataSource = null;
@@ -577,8 +589,8 @@ namespace Wave.Preboot {
 
                     FillUserArrayDelegate fillArrayDelegate = new FillUserArrayDelegate(this.FillUserArray);
                     // Runs FillUserArray asynchronously so the directory lookups do not block the
-                    // page. The result is stored but never waited on.
-                    this.aResult = fillArrayDelegate.BeginInvoke(null, null);
+                    // page. The delegate is passed as the state, so the next bind can end the call.
+                    this.aResult = fillArrayDelegate.BeginInvoke(null, fillArrayDelegate);
                 }
             }
             catch (Exception e)
@@ -621,7 +633,9 @@ namespace Wave.Preboot {
                         entryUserName = child.Properties["name"][0].ToString();
                         ReplaceUserInfo(entryUserName, localComputerName);
                     }
+                    child.Dispose();
                 }
+                computerDirectoryEntry.Dispose();
 
                 //List Of Domain Users
                 if ( txtDomainName != localComputerName )
@@ -635,6 +649,9 @@ namespace Wave.Preboot {
                         entryUserName = entry.Properties["name"][0].ToString();
                         ReplaceUserInfo(entryUserName, txtDomainName);
                     }
+                    entries.Dispose();
+                    ds.Dispose();
+                    computerDirectoryEntry.Dispose();
                 }
             }
             catch ( Exception e )
@@ -663,20 +680,21 @@ namespace Wave.Preboot {
                             userInfo.DomainName = userDomain;
                             userInfo.AuthType = this.prebootManager.getAuthType();
                             userInfo.isUserFound = true;
-                            this.userDataGrid.Refresh();
-                            // Pumps messages so the grid redraw is shown while the lookup is still
-                            // running.
-                            Application.DoEvents();
+                            // The grid belongs to the UI thread: the redraw is posted there, and
+                            // not waited on, while the lookup goes on.
+                            this.userDataGrid.BeginInvoke(new MethodInvoker(this.userDataGrid.Refresh));
                             break;
                         }
                     }
                 }
-            
-                fillUserMutex.ReleaseMutex ( );
             }
             catch ( Exception e )
             {
                 PrebootLog.GetLog ( ).WriteError ( e.StackTrace );
+            }
+            finally
+            {
+                fillUserMutex.ReleaseMutex ( );
             }
         }
 

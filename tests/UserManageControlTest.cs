@@ -87,6 +87,19 @@ namespace Wave.Preboot.tests.automated
 			Assert.IsNull(Grid.DataSource);
 		}
 
+		// a rebind (here after the wizard of Enroll is cancelled) first ends the lookup the last bind started
+		[Test] public void EnrollEndsEarlierNameLookup()
+		{
+			Open();
+			Submit("Qwerty12");
+			FieldInfo lookup = typeof(UserManageControl).GetField("aResult", BindingFlags.NonPublic | BindingFlags.Instance);
+			System.Runtime.Remoting.Messaging.AsyncResult first = (System.Runtime.Remoting.Messaging.AsyncResult)lookup.GetValue(page);
+			Grid.ContextMenu.MenuItems[1].PerformClick();
+			Assert.IsTrue(first.EndInvokeCalled);
+			Assert.AreNotSame(first, lookup.GetValue(page));
+			Assert.AreEqual(2, ((ArrayList)Grid.DataSource).Count);
+		}
+
 		[Test] public void NoSystemPasswordWarnsAndLocksBoxes()
 		{
 			SetState("bios", "system_password", null);
