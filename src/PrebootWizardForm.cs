@@ -467,6 +467,11 @@ namespace Wave.Preboot{
 								EnterPasswordLabel.Text = Resource.strEnterAdminAndHDDPwd;
 								AdSysPasswordLabel.Text = Resource.strAdminPassword;
 							}
+							else
+							{
+								EnterPasswordLabel.Text = Resource.strEnterAdminOrSystemPwd;
+								AdSysPasswordLabel.Text = Resource.strAdminOrSystemPwd;
+							}
 						}
 						else
 						{
@@ -1435,6 +1440,11 @@ namespace Wave.Preboot{
 						{
 							EnterPasswordLabel.Text = Resource.strEnterAdminAndHDDPwd;
 							AdSysPasswordLabel.Text = Resource.strAdminPassword;
+						}
+						else
+						{
+							EnterPasswordLabel.Text = Resource.strEnterAdminOrSystemPwd;
+							AdSysPasswordLabel.Text = Resource.strAdminOrSystemPwd;
 						}
 					}
 					else
