@@ -270,8 +270,8 @@ namespace Wave.Preboot{
 				MessageBox.Show(Resource.strNonAdminPrivilege1 + Resource.strNonAdminPrivilege2, Resource.strNonAdminTitle);
 				return;
 			}
-			// With no admin and no system password, both password pages remain unless a disk
-			// password exists. Then the entry page stays so the disk password can be typed.
+			// With no admin and no system password, the entry page is removed unless a disk
+			// password exists. Then it stays so the disk password can be typed.
 			if(!passwordManager.isPasswordSet(PasswordType.AdminPassword) && !passwordManager.isPasswordSet(PasswordType.SystemPassword))
 			{
 				if(!passwordManager.isPasswordSet(PasswordType.InternalDiskPassword))
@@ -576,8 +576,8 @@ namespace Wave.Preboot{
 		}
 
 		/// <summary>
-		/// An identity with no backslash, or one whose prefix equals the machine name, is not
-		/// counted as a domain logon.
+		/// An identity whose prefix equals the machine name is not counted as a domain logon. One
+		/// with no backslash leaves the prefix empty, so it counts as a domain logon.
 		/// </summary>
 		private bool isLoggedOnToDomain()
 		{
@@ -586,13 +586,12 @@ namespace Wave.Preboot{
 
 			if(fullName.IndexOf("\\") != -1)
 			{
-				string[]groups = new string[2];
 				char[] delimiter = new char[1]{'\\'};
-				groups = fullName.Split(delimiter);
+				string[]groups = fullName.Split(delimiter);
 				logOnDomain = groups[0];
 			}
 
-			if(logOnDomain == Environment.MachineName.ToString())
+			if(logOnDomain == Environment.MachineName)
 			{
 				return false;
 			}
@@ -1873,7 +1872,7 @@ namespace Wave.Preboot{
 		/// </summary>
 		private bool EnrollSmartcard()
 		{
-			string sPpraseString = null;
+			string sPphraseString = null;
 			byte[] pphraseByte = new Byte[16];
 
 			// A new PIN is created only if the card has none and the user typed one. pinCreated
@@ -1887,7 +1886,7 @@ namespace Wave.Preboot{
 				pinCreated = false;
 			}
 
-			bool success = false;
+			bool cardUserMayExist = false;
 			try
 			{
 				// Without logon enabled, or with PKI handling logon, the card gets the manager's
@@ -1923,12 +1922,11 @@ namespace Wave.Preboot{
 				// user keeps the stored key, so the BIOS is enrolled with the same secret.
 				if(!enrolledCard)
 				{
-					sPpraseString = Utils.GenPPhraseString();
-					if(!cardmanager.Applet.EnrollUser(userName, domain, sPpraseString))
+					sPphraseString = Utils.GenPPhraseString();
+					if(!cardmanager.Applet.EnrollUser(userName, domain, sPphraseString))
 					{
-						// Here "success" marks that a card entry may exist and must be removed in
-						// the catch. It does not mean the operation worked.
-						success = true;
+						// A card entry may exist now and must be removed in the catch.
+						cardUserMayExist = true;
 						throw new Exception("Failed to EnrollUser to SmartCard");
 					}
 				}
@@ -1937,7 +1935,7 @@ namespace Wave.Preboot{
 					pphraseByte = cardmanager.Applet.GetPPhraseKey(userName, domain);
 					if(pphraseByte == null)
 					{
-						success = true;
+						cardUserMayExist = true;
 						throw new Exception("Failed to extract passphrase from card");
 					}
 				}
@@ -1953,9 +1951,9 @@ namespace Wave.Preboot{
 				// smart card record.
 				biosmanager.SetSupportedAuthType = AuthType.Smartcard;
 
-				if(sPpraseString != null)
+				if(sPphraseString != null)
 				{
-					enrolledBios = biosmanager.EnrollUser(userName, domain, sPpraseString);
+					enrolledBios = biosmanager.EnrollUser(userName, domain, sPphraseString);
 				}
 				else if (pphraseByte != null)
 				{
@@ -1975,7 +1973,7 @@ namespace Wave.Preboot{
 			}
 			catch(Exception)
 			{
-				if(success)
+				if(cardUserMayExist)
 				{
 					cardmanager.Applet.DeleteUser(userName, domain);
 				}
@@ -2045,7 +2043,7 @@ namespace Wave.Preboot{
 		/// </summary>
 		private bool EnrollBiometric()
 		{
-			string sPpraseString = null;
+			string sPphraseString = null;
 			byte[] pphraseByte = new Byte[16];
 
 			if(upekmanager.IsUserEnrolled(userName, domain))
@@ -2072,8 +2070,8 @@ namespace Wave.Preboot{
 			}
 			else
 			{
-				sPpraseString = Utils.GenPPhraseString();
-				validEnroll = upekmanager.EnrollUser(userName, domain, sPpraseString);
+				sPphraseString = Utils.GenPPhraseString();
+				validEnroll = upekmanager.EnrollUser(userName, domain, sPphraseString);
 			}
 
 			// In preboot mode the result requires both the sensor and the BIOS enrollment. Outside
@@ -2087,9 +2085,9 @@ namespace Wave.Preboot{
 						enrolledBios = !(biosmanager.DeleteUser(userName, domain));
 					}
 					biosmanager.SetSupportedAuthType = AuthType.Biometric;
-					if(sPpraseString != null)
+					if(sPphraseString != null)
 					{
-						enrolledBios = biosmanager.EnrollUser(userName, domain, sPpraseString);
+						enrolledBios = biosmanager.EnrollUser(userName, domain, sPphraseString);
 					}
 					else if (pphraseByte != null)
 					{
@@ -2256,7 +2254,7 @@ namespace Wave.Preboot{
 		/// </summary>
 		private bool ValidatePasswordPage(CancelEventArgs e)
 		{
-			bool adminTrueElseSystem = false;
+			bool adminOrSystemPasswordVerified = false;
 			bool hddPasswordVerified = true;
 			bool isHDPswdSet = passwordManager.isPasswordSet(PasswordType.InternalDiskPassword);
 
@@ -2264,11 +2262,11 @@ namespace Wave.Preboot{
 			// Otherwise only the admin password can be typed here, and it is only checked.
 			if(passwordManager.isPasswordSet(PasswordType.SystemPassword))
 			{
-				adminTrueElseSystem = biosmanager.Authenticate(enterPasswordsPage_AdminPasswordTextBox.Text);
+				adminOrSystemPasswordVerified = biosmanager.Authenticate(enterPasswordsPage_AdminPasswordTextBox.Text);
 			}
 			else
 			{
-				adminTrueElseSystem = biosmanager.VerifyPassword(enterPasswordsPage_AdminPasswordTextBox.Text, PasswordType.AdminPassword);
+				adminOrSystemPasswordVerified = biosmanager.VerifyPassword(enterPasswordsPage_AdminPasswordTextBox.Text, PasswordType.AdminPassword);
 			}
 
 			int hddPasswordStatus = INTERNAL_ERROR;
@@ -2281,7 +2279,7 @@ namespace Wave.Preboot{
 			// check is treated as passed.
 			if(!enterPasswordsPage_AdminPasswordTextBox.Enabled)
 			{
-				adminTrueElseSystem = true;
+				adminOrSystemPasswordVerified = true;
 			}
 
 			if(!enterPasswordsPage_HardDiskPasswordTextBox.Enabled)
@@ -2289,7 +2287,7 @@ namespace Wave.Preboot{
 				hddPasswordVerified = true;
 			}
 
-			if(adminTrueElseSystem && hddPasswordVerified)
+			if(adminOrSystemPasswordVerified && hddPasswordVerified)
 			{
 				countEnter = 0;
 				return true;
@@ -2320,7 +2318,7 @@ namespace Wave.Preboot{
 						// This status blames the admin password, so only the admin box is cleared,
 						// and the HDD entry is kept.
 						case BAD_ADMIN_PWD :
-							adminTrueElseSystem = false;
+							adminOrSystemPasswordVerified = false;
 							hddPasswordVerified = true;
 							break;
 
@@ -2333,15 +2331,15 @@ namespace Wave.Preboot{
 					}
 				}
 
-				if(adminTrueElseSystem == false && hddPasswordVerified == true)
+				if(adminOrSystemPasswordVerified == false && hddPasswordVerified == true)
 				{
 					enterPasswordsPage_AdminPasswordTextBox.Text = "";
 				}
-				else if(hddPasswordVerified == false && adminTrueElseSystem == true)
+				else if(hddPasswordVerified == false && adminOrSystemPasswordVerified == true)
 				{
 					enterPasswordsPage_HardDiskPasswordTextBox.Text = "";
 				}
-				else if(hddPasswordVerified == false && adminTrueElseSystem == false)
+				else if(hddPasswordVerified == false && adminOrSystemPasswordVerified == false)
 				{
 					enterPasswordsPage_AdminPasswordTextBox.Text = "";
 					enterPasswordsPage_HardDiskPasswordTextBox.Text = "";
@@ -2359,7 +2357,7 @@ namespace Wave.Preboot{
 						this.enterPasswordsPage_HardDiskPasswordTextBox.Focus();
 					}
 
-					if(adminTrueElseSystem == false)
+					if(adminOrSystemPasswordVerified == false)
 					{
 						this.enterPasswordsPage_AdminPasswordTextBox.Focus();
 					}
@@ -2416,8 +2414,8 @@ namespace Wave.Preboot{
 		}
 
 		/// <summary>
-		/// With a disabled PIN box the card check is skipped. The 3-try limit mirrors the password
-		/// page and uses the same countEnter.
+		/// With a disabled PIN box the card check still runs but its result is ignored. The 3-try
+		/// limit mirrors the password page and uses the same countEnter.
 		/// </summary>
 		private bool ValidateSmartcardPage(CancelEventArgs e)
 		{
@@ -2644,7 +2642,7 @@ namespace Wave.Preboot{
 		/// </summary>
 		private bool isPKIEnabled()
 		{
-			bool isPKIEnabled = false;
+			bool enabled = false;
 
 			try
 			{
@@ -2655,16 +2653,16 @@ namespace Wave.Preboot{
 				{
 					if(p.Key == "Enable PKI Enrollment")
 					{
-						isPKIEnabled = ((Wave.Configuration.BooleanPolicy)p).Value;
+						enabled = ((Wave.Configuration.BooleanPolicy)p).Value;
 					}
 				}   
 			}
 			catch(Exception)
 			{
-				isPKIEnabled = false;
+				enabled = false;
 			}
 
-			return isPKIEnabled;
+			return enabled;
 		}
 
 		private void EnrollmentTypeSelectionPage_NextClick(Crownwood.DotNetMagic.Controls.WizardControl wz, System.ComponentModel.CancelEventArgs e)
@@ -2735,8 +2733,6 @@ namespace Wave.Preboot{
 				{
 					this.CheckCardAndBiosStatus();
 				}
-				// The return keeps the verify-PIN branch from running on a card that has no PIN
-				// yet.
 				return;
 			}
 			else if ( ValidateSmartcardPage(e) )
