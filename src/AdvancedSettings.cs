@@ -211,7 +211,7 @@ namespace Wave.Preboot
 		private void AdvancedSettings_InputLanguageChanged(object sender, InputLanguageChangedEventArgs e)
 		{
 			//
-			// Check if Engligh Locale is Installed
+			// Check if the English layout is active
 			// If Not then Force to switch to English
 			//
 			if( engLocaleLock && !prebootManager.isLayoutEnglish() )
@@ -235,7 +235,7 @@ namespace Wave.Preboot
 		private void AdvancedSettings_Activated(object sender, System.EventArgs e)
 		{
 			//
-			// Check if Engligh Locale is Installed
+			// Check if the English layout can be loaded
 			// If Not then Disable Form
 			//
 			if( !prebootManager.LoadEnglishLayout() )

@@ -713,41 +713,41 @@ namespace Wave.Preboot {
         /// </summary>
         private void SubmitButton_Click(object sender, EventArgs e) {
             #region Password Validation
-            bool adminPassword = false;
-            bool sysDiskPassword = false;
+            bool adminOrSystemPasswordVerified = false;
+            bool hddPasswordVerified = false;
 
             if (torritixManager.isPasswordSet(PasswordType.SystemPassword))
             {
                 // When a system password is set, the first box goes through Authenticate instead
                 // of a direct system password check.
-                adminPassword = torritixManager.Authenticate(AdminPasswordTextBox.Text);
+                adminOrSystemPasswordVerified = torritixManager.Authenticate(AdminPasswordTextBox.Text);
             }
             else
             {
-                adminPassword = torritixManager.VerifyPassword(AdminPasswordTextBox.Text, PasswordType.SystemPassword);
+                adminOrSystemPasswordVerified = torritixManager.VerifyPassword(AdminPasswordTextBox.Text, PasswordType.SystemPassword);
             }
 
             if (torritixManager.isPasswordSet(PasswordType.InternalDiskPassword))
             {
-                sysDiskPassword = torritixManager.VerifyPassword(HardDiskPasswordTextBox.Text, PasswordType.InternalDiskPassword);
+                hddPasswordVerified = torritixManager.VerifyPassword(HardDiskPasswordTextBox.Text, PasswordType.InternalDiskPassword);
             }
             else if (!torritixManager.isPasswordSet(PasswordType.InternalDiskPassword))
             {
                 // With no hard disk password set, the hard disk check always passes.
-                sysDiskPassword = true;
+                hddPasswordVerified = true;
             }
                 
             if (!AdminPasswordTextBox.Enabled)
             {
-                adminPassword = true;
+                adminOrSystemPasswordVerified = true;
             }
 
             if (!HardDiskPasswordTextBox.Enabled)
             {
-                sysDiskPassword = true;
+                hddPasswordVerified = true;
             }
 
-            if (adminPassword && sysDiskPassword)
+            if (adminOrSystemPasswordVerified && hddPasswordVerified)
             {
                 countEnter = 0;
                 this.HardDiskPasswordTextBox.Enabled = false;
@@ -761,15 +761,15 @@ namespace Wave.Preboot {
             #region Error Messages
             else
             {
-                if (!adminPassword && sysDiskPassword)
+                if (!adminOrSystemPasswordVerified && hddPasswordVerified)
                 {
                     this.AdminPasswordTextBox.Text = "";
                 }
-                else if (!sysDiskPassword && adminPassword)
+                else if (!hddPasswordVerified && adminOrSystemPasswordVerified)
                 {
                     this.HardDiskPasswordTextBox.Text = "";
                 }
-                else if (!sysDiskPassword && !adminPassword)
+                else if (!hddPasswordVerified && !adminOrSystemPasswordVerified)
                 {
                     this.AdminPasswordTextBox.Text = "";
                     this.HardDiskPasswordTextBox.Text = "";
@@ -783,12 +783,12 @@ namespace Wave.Preboot {
                 if (countEnter < 3)
                 {
                     MessageBox.Show(Resource.strReEnterPwd, Resource.strReEnterPasswordTitle);
-                    if (!sysDiskPassword)
+                    if (!hddPasswordVerified)
                     {
                         this.HardDiskPasswordTextBox.Focus();
                     }
                     // Admin focus comes last, so it wins when both passwords failed.
-                    if (!adminPassword)
+                    if (!adminOrSystemPasswordVerified)
                     {
                         this.AdminPasswordTextBox.Focus();
                     }

@@ -44,7 +44,7 @@ namespace Wave.Preboot
 					enableLogonCheckBox.Visible = true;
 					enableLogonCheckBox.Enabled = false;
 				}
-				// This runs after the admin check; the policy's second flag can still take Enabled
+				// This runs after the admin check; the policy's changeable flag can still take Enabled
 				// away from an admin.
 				GetAppSettings();
 			}
@@ -147,8 +147,8 @@ namespace Wave.Preboot
 			try
 			{
 				bool bEnableLogon = false;
-				bool bValue2 = false;
-                ((PBMCredentialManager.IAutoLogonPolicy)autoLogon).GetSSOPolicy(ref bEnableLogon, ref bValue2);
+				bool bChangeable = false;
+                autoLogon.GetSSOPolicy(ref bEnableLogon, ref bChangeable);
 
 				if(bEnableLogon)
 				{
@@ -158,7 +158,7 @@ namespace Wave.Preboot
 				{
 					enableLogonCheckBox.Checked = false;
 				}
-				if (bValue2 && prebootManager.checkAdminPrivilege())
+				if (bChangeable && prebootManager.checkAdminPrivilege())
 				{
 					enableLogonCheckBox.Enabled = true;
 				}
@@ -174,7 +174,7 @@ namespace Wave.Preboot
 				enableLogonCheckBox.Checked = false;
 				if(prebootManager.checkAdminPrivilege())
 				{
-					((PBMCredentialManager.IAutoLogonPolicy)autoLogon).SetSSOPolicy(false);
+					autoLogon.SetSSOPolicy(false);
 				
 				}
 			}
@@ -194,16 +194,16 @@ namespace Wave.Preboot
                 
 				PBMCredentialManager.CAutoLogonPolicy autoLogon = new PBMCredentialManager.CAutoLogonPolicyClass();
 				bool bEnableLogon = false;
-				bool bValue2 = false;
+				bool bChangeable = false;
 
-                ((PBMCredentialManager.IAutoLogonPolicy)autoLogon).GetSSOPolicy(ref bEnableLogon, ref bValue2);
+                autoLogon.GetSSOPolicy(ref bEnableLogon, ref bChangeable);
 				// Focus is required, so only a user click turns SSO on. A change made in code
 				// while the box is unfocused takes the else branch and turns SSO off.
 				if(enableLogonCheckBox.Checked && enableLogonCheckBox.Focused)
 				{
 					DialogResult dialogResult;
 
-                    ((PBMCredentialManager.IAutoLogonPolicy)autoLogon).SetSSOPolicy(true);
+                    autoLogon.SetSSOPolicy(true);
 					LoginManagerClass ssoLogon = new LoginManagerClass();
 					// If the login manager is disabled, the user is asked to enable it, and a
 					// restart is required afterwards.
@@ -239,7 +239,7 @@ namespace Wave.Preboot
 				else
 				{
                     // SSO DISABLED SO UNSET CAD.
-                    ((PBMCredentialManager.IAutoLogonPolicy)autoLogon).SetSSOPolicy(false);
+                    autoLogon.SetSSOPolicy(false);
 					// Only balances the on that enabling made, with the login manager enabled.
 					if (WavePolicyHelper.IsVistaOS() && new LoginManagerClass().GetState() != (int)LoginManagerState.LOGIN_MANAGER_STATE_DISABLED)
 					{
