@@ -36,7 +36,7 @@ namespace Wave.Preboot
         private ICardReader cardrdr;
         private PrebootApplet pbapplet;
         private CCardReaderClass cardReaderclass;
-        private PolicyManager plcym;
+        private PolicyManager policyManager;
         private PolicyCollection pc;
         public bool isSCPKIEnabled;
 
@@ -51,8 +51,8 @@ namespace Wave.Preboot
 		{
 			cardmgr = new CCardManagerClass();
 			cardrdr = cardmgr.CardReader;
-            plcym = new PolicyManager();
-            pc = plcym.GetPolicyCollection("Torritix Preboot Manager", PolicyManager.Scope.UserMachine);
+            policyManager = new PolicyManager();
+            pc = policyManager.GetPolicyCollection("Torritix Preboot Manager", PolicyManager.Scope.UserMachine);
             isSCPKIEnabled = isPKIEnabled();
 		}
 
@@ -66,8 +66,7 @@ namespace Wave.Preboot
         //check for if the prebootapplet was constructed
         //if the card's are not properly formatted the preboot applet cannot be constructed
         //this is so only the cards which we need to talk to talk to are found
-        //but the preboot applet can also be null if the card is not inserted / a torritix card 
-        //callers should check for this
+        //the preboot applet is also missing if the card is not inserted or is not a torritix card
         // This function will throw if the applet cannot be obtained after 3 tries
         public PrebootApplet Applet
         {
@@ -108,9 +107,9 @@ namespace Wave.Preboot
                     pbapplet = new PrebootApplet(pbapp, ipkiapp, isSCPKIEnabled, this);
                 }
             }
-            catch (Exception exg)
+            catch (Exception ex)
             {
-                PrebootLog.GetLog().WriteError(exg.StackTrace);
+                PrebootLog.GetLog().WriteError(ex.StackTrace);
             }
 		}
 
@@ -119,11 +118,11 @@ namespace Wave.Preboot
             bool enabled = false;
             try
             {
-                foreach (Policy pc1 in pc)
+                foreach (Policy policy in pc)
                 {
-                    if (pc1.Key == "Enable PKI Enrollment")
+                    if (policy.Key == "Enable PKI Enrollment")
                     {
-                        enabled = ((BooleanPolicy)pc1).Value;
+                        enabled = ((BooleanPolicy)policy).Value;
                     }
                 }
 
@@ -244,14 +243,10 @@ namespace Wave.Preboot
 
         private void OnCardInserted ()
         {
-            int i = 0;
-            i++;
         }
 
         private void OnCardRemoved ()
         {
-            int i = 0;
-            i++;
         }
 
         public bool ReconnectToCard ()
@@ -362,9 +357,7 @@ namespace Wave.Preboot
 
             public string GetDefaultCaName()
             {
-                string caName = null;
-                caName = scpkimgr.GetDefaultCAName();
-                return caName;
+                return scpkimgr.GetDefaultCAName();
             }
 
             // returns user's passphrase stored on the smartcard.
@@ -374,9 +367,7 @@ namespace Wave.Preboot
             {
                 if ( IsUserEnrolled (username, domain) )
                 {
-                    Byte[] ppKey;
-                    ppKey = (Byte[]) iPBAapplet.GetKey();
-                    return ppKey;
+                    return (Byte[]) iPBAapplet.GetKey();
                 }
                 else
                 {
@@ -384,18 +375,18 @@ namespace Wave.Preboot
                 }
             }
 
-            public bool ResetCard (string m_pin)
+            public bool ResetCard (string pin)
             {
                 bool ret = true;
                 try
                 {
                     if ( isPKIAppletPresent() )
                     {
-                        ret =  iPKIapplet.ResetUserPin(m_pin) && iPBAapplet.ResetAppletData(m_pin);
+                        ret =  iPKIapplet.ResetUserPin(pin) && iPBAapplet.ResetAppletData(pin);
                     }
                     else
                     {
-                        ret = iPBAapplet.ResetAppletData(m_pin);
+                        ret = iPBAapplet.ResetAppletData(pin);
                     }
                 }
                 catch ( Exception )
@@ -476,7 +467,7 @@ namespace Wave.Preboot
 
             public bool VerifyPassphrase(string username, string domain, string passphrase)
             {
-                //now it's hag to make sure the username is the same as in our store.
+                //now it has to make sure the username is the same as in our store.
                 if ( IsUserEnrolled(username, domain) )
                 {
                     Byte[] Key128bit = Utils.CreateKeyByte_16(passphrase);
@@ -644,19 +635,19 @@ namespace Wave.Preboot
             {
                 byte[] status = (byte[]) iPBAapplet.GetAppletStatus();
                 bool verified = false;
-                bool userpinset = false;
+                bool prebootPinSet = false;
 
                 if ( status == null ) return false;
                 
                 switch ( type )
                 {
                     case PasswordType.CardUserPin:
-                        userpinset = ( (Convert.ToInt32(status[0]) & 0x80) == 0x80);
-                        if ( userpinset && !iPKIapplet.isPinSet() )
+                        prebootPinSet = ( (Convert.ToInt32(status[0]) & 0x80) == 0x80);
+                        if ( prebootPinSet && !iPKIapplet.isPinSet() )
                         {
                             verified = (iPBAapplet.VerifyUserPin(pwd) && iPKIapplet.SetUserPin(pwd));
                         }
-                        else if ( !userpinset && iPKIapplet.isPinSet() )
+                        else if ( !prebootPinSet && iPKIapplet.isPinSet() )
                         {
                             verified = (iPKIapplet.VerifyUserPin(pwd) && iPBAapplet.SetUserPin("", pwd));
                         }
@@ -669,12 +660,12 @@ namespace Wave.Preboot
                         break;
 
                     case PasswordType.CardMaintenancePin:
-                        userpinset = iPBAapplet.IsAdminPIN();
-                        if ( userpinset && !iPKIapplet.isUnblockPinSet() )
+                        prebootPinSet = iPBAapplet.IsAdminPIN();
+                        if ( prebootPinSet && !iPKIapplet.isUnblockPinSet() )
                         {
                             verified = (iPBAapplet.SetAdminPin(pwd, pwd) && iPKIapplet.SetUnblockPin(pwd));
                         }
-                        else if ( !userpinset && iPKIapplet.isUnblockPinSet() )
+                        else if ( !prebootPinSet && iPKIapplet.isUnblockPinSet() )
                         {
                             verified = (iPKIapplet.VerifyUnblockPin(pwd) && iPBAapplet.SetAdminPin("", pwd));
                         }

@@ -70,8 +70,8 @@ namespace Wave.Preboot
             }
             else
             {
-                ShowProgressDelegate worker = new ShowProgressDelegate(ShowProgress);
-                this.BeginInvoke(worker, new object[] { totalTicks, ticksSoFar });
+                ShowProgressDelegate show = new ShowProgressDelegate(ShowProgress);
+                this.BeginInvoke(show, new object[] { totalTicks, ticksSoFar });
             }
         }
         private TableLayoutPanel tableLayoutPanel1;
@@ -80,11 +80,10 @@ namespace Wave.Preboot
         // the reset call
         private int ResetCard(String pin)
         {
-            int result = -1;
             PBMCredentialManager.Ccredentials2 creds = new PBMCredentialManager.Ccredentials2Class();
 
             bool res = creds.ResetCard(pin);
-            result = Convert.ToInt32(res);
+            int result = Convert.ToInt32(res);
             return result;
         }
         private int result = -1;

@@ -97,8 +97,8 @@ namespace Wave.Preboot
         // see the upek sdk documentation for usage information.
         public bool VerifyPassphrase (string username, string domain, string passphrase)
         {
-            bool test;
-            return VerifyPassphrase (username, domain, passphrase, out test);
+            bool matchedFP;
+            return VerifyPassphrase (username, domain, passphrase, out matchedFP);
         }
 
         public bool VerifyPassphrase (string username, string domain, string passphrase, out bool bMatchedFP)
@@ -121,7 +121,7 @@ namespace Wave.Preboot
         }
 
         // this method copies the passphrase to the provided array
-        // notice that the array size must be equal to athe size of the passphrase
+        // notice that the array size must be equal to the size of the passphrase
         // for this to work correctly.
         public bool GetPassphrase (string username, string domain, byte[] passphrase)
         {
@@ -216,13 +216,13 @@ namespace Wave.Preboot
 				    obj = new Upek.CVTApiWrapperClass();
 				    loop = true;
 			    }
-			    catch (System.Runtime.InteropServices.COMException exb)
+			    catch (System.Runtime.InteropServices.COMException ex)
 			    {
                     loop = false;
                     obj = null;
                     if ( trycnt > 4 )
                     {
-                        PrebootLog.GetLog().WriteError(exb.StackTrace);
+                        PrebootLog.GetLog().WriteError(ex.StackTrace);
                     }
 			    }
 
@@ -250,14 +250,14 @@ namespace Wave.Preboot
                     upek = new Upek.CVTApiWrapperClass();
                     loop = true;
                 } 
-                catch (System.Runtime.InteropServices.COMException exp) 
+                catch (System.Runtime.InteropServices.COMException ex) 
                 {
 
                     loop = false;
                     upek = null;
                     if ( trycnt > 4 )
                     {
-                        PrebootLog.GetLog().WriteError(exp.StackTrace);
+                        PrebootLog.GetLog().WriteError(ex.StackTrace);
                         System.Windows.Forms.MessageBox.Show (Resource.strNoUpek + " " + Resource.strTryAgain, Resource.strUpekFail, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                     }
                 }

@@ -28,10 +28,10 @@ namespace Wave.Preboot
         const int IsTorritixCard = 7;
 
         /// <summary>
-        /// tsec is a wait in milliseconds. CheckInsert runs on a pool thread through the delegate's
+        /// timeout is a wait in milliseconds. CheckInsert runs on a pool thread through the delegate's
         /// BeginInvoke, so the dialog stays responsive.
         /// </summary>
-        public WaitCardForm(int tsec, Icredentials cred)
+        public WaitCardForm(int timeout, Icredentials cred)
         {
             Application.EnableVisualStyles();
             this.UpdateStyles();
@@ -41,7 +41,7 @@ namespace Wave.Preboot
             InitializeComponent();
             Cred = cred;
             wait = new WaitForCardDelegate( CheckInsert );
-            wait.BeginInvoke( tsec, null, null );
+            wait.BeginInvoke( timeout, null, null );
         }
 
         private void ShowProgress(int totalTicks, int ticksSoFar)
@@ -166,12 +166,12 @@ namespace Wave.Preboot
         #endregion
         public void CheckInsert( int time )
         {
-            int tsec;
+            int totalTicks;
             int tick = 0;
             const int msec = 250;
             // There is one tick every 250 ms, so 30000 gives 120 ticks. Below 250 the loop never
             // runs and the result is Cancel.
-            for( tsec = time/msec; tick < tsec; ++tick ) 
+            for( totalTicks = time/msec; tick < totalTicks; ++tick ) 
             {
                 // The dialog was closed, for example by Cancel: polling stops.
                 if( IsDisposed || DialogResult != DialogResult.None )
@@ -179,14 +179,14 @@ namespace Wave.Preboot
                     return;
                 }
                 // Any status at or above CardInserted counts, and that includes IsTorritixCard.
-                if( Cred.GetCurrentSCStatus() >= CardInserted || tick == tsec ) 
+                if( Cred.GetCurrentSCStatus() >= CardInserted || tick == totalTicks ) 
                 {
                     SetResult(DialogResult.OK);
                     return;
                 }
 
                 Thread.Sleep(msec);
-                ShowProgress(tsec, tick);
+                ShowProgress(totalTicks, tick);
             }
             // A timeout ends the same way as pressing the Cancel button.
             SetResult(DialogResult.Cancel);

@@ -38,17 +38,17 @@ namespace SmartcardManager
         // card contents: only with a formatted card in the reader
         public static string Read(string key)
         {
-            Need();
+            RequireFormattedCard();
             return StubState.Get(Device, key, "");
         }
 
         public static void Write(string key, string value)
         {
-            Need();
+            RequireFormattedCard();
             StubState.Set(Device, key, value);
         }
 
-        static void Need()
+        static void RequireFormattedCard()
         {
             if (Status != 7)
                 throw new COMException("no formatted card in the reader");
