@@ -17,7 +17,7 @@ namespace Wave.Preboot
         /// Set once at construction; while false, every query and reset returns false without
         /// touching the firmware.
         /// </summary>
-        private bool   isBiosFuntional = false;
+        private bool   isBiosFunctional = false;
 
         public PbmResetHelper() {
             try {
@@ -25,7 +25,7 @@ namespace Wave.Preboot
                 // The BIOS calls are enabled only when the plugin is not hidden.
                 if (pi.HidePlugin() == false) {
                     //Hide plugin is not enabled
-                    isBiosFuntional = true;
+                    isBiosFunctional = true;
                 }
             } catch (Exception ex) {
                 PrebootLog plog = PrebootLog.GetLog();
@@ -38,10 +38,10 @@ namespace Wave.Preboot
 
         #region Exposed methods to function in IPbmResetHelper COM object
         public bool IsPwdChangeDenied() {
-            if (!isBiosFuntional) {
+            // Returns false, meaning not denied, when the BIOS is not functional.
+            if (!isBiosFunctional) {
                 return false;
             }
-            // Returns false, meaning not denied, when the BIOS is not functional.
             CBiosPasswordsClass pwdObj = new CBiosPasswordsClass();
             return pwdObj.IsAdminPasswordRequired();
         }
@@ -108,7 +108,7 @@ namespace Wave.Preboot
          * @return true if the BIOS password is set. If the BIOS is not functional, return false.
          * */
         public bool IsPwdSet(PasswordType type) {
-            if (!isBiosFuntional) {
+            if (!isBiosFunctional) {
                 return false;
             }
             CBiosPasswordsClass pwdObj = new CBiosPasswordsClass();
@@ -131,7 +131,7 @@ namespace Wave.Preboot
          * @return if this method executes successfully, it returns the result. If fail, return false.
          * */
         public bool VerifyPwd(PasswordType type, string password) {
-            if (!isBiosFuntional) {
+            if (!isBiosFunctional) {
                 return false;
             }
             CBiosPasswordsClass pwdObj = new CBiosPasswordsClass();
@@ -153,7 +153,7 @@ namespace Wave.Preboot
          * @param  password  [in] new password
          * */
         public bool ResetPwd(PasswordType type, string password) {
-            if (!isBiosFuntional) {
+            if (!isBiosFunctional) {
                 return false;
             }
             // Starts as -1 so that a type matched by no case, or a call that does not set ret,

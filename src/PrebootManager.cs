@@ -95,7 +95,7 @@ namespace Wave.Preboot
 
         /********** imported methods **********/
 
-        public static void Main(string[] m)
+        public static void Main(string[] args)
         {
             // Entry point that only opens the advanced settings dialog.
             PrebootManager pbm = new PrebootManager();
@@ -405,9 +405,7 @@ namespace Wave.Preboot
                 }
                 // The form is already built at this point but is only shown if the TDM checks and
                 // the admin check below pass.
-                bool TDMIsSet = false;
-
-                TDMIsSet = checkTDMIsSet();
+                bool TDMIsSet = checkTDMIsSet();
                 if (type.ToString() == "SystemPassword")
                 {
                     if (TDMIsSet)
@@ -534,8 +532,7 @@ namespace Wave.Preboot
         {
             nErrorCode = 0;
 
-            IntPtr tokenHandle = new IntPtr(0);
-            tokenHandle = IntPtr.Zero;
+            IntPtr tokenHandle = IntPtr.Zero;
             bool returnValue = false;
 
             // An empty domain means a local account on this machine.
@@ -583,9 +580,9 @@ namespace Wave.Preboot
 
             try
             {
-                string athenticateValue = LocalSettingReg.GetValue("limitblankpassworduse").ToString();
+                string limitBlankValue = LocalSettingReg.GetValue("limitblankpassworduse").ToString();
 
-                if (athenticateValue == @"1")
+                if (limitBlankValue == @"1")
                 {
                     limited = true;
                 }
@@ -627,16 +624,9 @@ namespace Wave.Preboot
                         numLowerCaseAlpha;
                     int numSpecial;
 
-                    // These starting values are all overwritten by the out parameters below.
-                    min = 32;
-                    max = 4;
-                    numDigits = 0;
-                    numUpperCaseAlpha = 0;
-                    numLowerCaseAlpha = 0;
-                    numSpecial = 32;
-                    bool ASCII_ONLY = false;
-                    bool NO_PID = false;
-                    bool MIX_CASE = true;
+                    bool ASCII_ONLY;
+                    bool NO_PID;
+                    bool MIX_CASE;
 
                     dm.PasswordComplexityRules(status_pwd, status_len,
                         out min,
@@ -737,9 +727,7 @@ namespace Wave.Preboot
 
         public void InvokeEnrollmentWizard(Dictionary<string, string> props)
         {
-            bool TDMIsSet = false;
-
-            TDMIsSet = checkTDMIsSet();
+            bool TDMIsSet = checkTDMIsSet();
 
             try
             {

@@ -30,9 +30,8 @@ namespace Wave.Preboot
         /// </summary>
         public static bool CheckNoNullVals(string passphrase)
         {
-            byte[] key = new byte[16];
             // This tests the key derived from the string, not the characters of the string.
-            key = Utils.CreateKeyByte_16(passphrase);
+            byte[] key = Utils.CreateKeyByte_16(passphrase);
             foreach (byte b in key)
             {
                 if (b == 0)

@@ -73,9 +73,8 @@ namespace Wave.Preboot
 
                 bRes = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                Type t = e.GetType();
                 // Registry errors, such as lacking write rights, are reported as false.
                 bRes = false;
             }

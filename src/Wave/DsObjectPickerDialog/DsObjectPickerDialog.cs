@@ -162,10 +162,10 @@ namespace Wave.DsObjectPickerDialog
 
             // no return value from function so we don't know
             // how the invoke dialog completed.
-            // but if dsSelections is valid then CANCEL wasn't pressed...
+            // but if _ADObject is set then CANCEL wasn't pressed...
 
-            // Extract user and domain name from the ADsPath.
-            // ADsPath is typically domain/users/user.
+            // Extract user and domain name from the UPN, or else from the ADsPath.
+            // ADsPath is typically WinNT://domain/user.
             ExtractDataValues();
         }
 
@@ -186,7 +186,7 @@ namespace Wave.DsObjectPickerDialog
 
             scopeInfos[0].pwzADsPath = null; // use default
             scopeInfos[0].pwzDcName = null; // use default
-            scopeInfos[0].hr = 0;
+            scopeInfos[0].hr = HRESULT.S_OK;
 
             // now move it to an unmanaged area of memory
             IntPtr pScopeInfos = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(DSOP_SCOPE_INIT_INFO)));
@@ -301,12 +301,12 @@ namespace Wave.DsObjectPickerDialog
 
             if (string.Empty != sUPNName)
             {
-                char[] Splitter1 = { '@' };
-                char[] Splitter = { '.' };
-                string[] sToken = sUPNName.Split(Splitter1, 2);
+                char[] atSplitter = { '@' };
+                char[] dotSplitter = { '.' };
+                string[] sToken = sUPNName.Split(atSplitter, 2);
                 _sUser = sToken[0];
                 _sDomain = sToken[1];
-                string[] sDomainToken = _sDomain.Split(Splitter, 3);
+                string[] sDomainToken = _sDomain.Split(dotSplitter, 3);
                 _sDomain = sDomainToken[0];
             }
             else
@@ -319,7 +319,7 @@ namespace Wave.DsObjectPickerDialog
                 {
                     throw new Exception("\n Unexpected Result -- bad DsObjectPicker results");
                 }
-                // Cut out the WinNT// part minus the last /
+                // Cut out the WinNT:// part
                 string ADsNoWinNT = pwzADsPath.Substring(iIndex + 8);
 
                 char[] splitter = { '/' };
