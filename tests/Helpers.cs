@@ -52,7 +52,7 @@ namespace Wave.Preboot.tests.automated
     }
 
     /// <summary>
-    /// Answers the modal dialogs that open while a job runs, as a person would: each new dialog is
+    /// Answers the modal dialogs that open while a test runs, as a person would: each new dialog is
     /// handed to the next answer, after its text is kept in Texts. Dialogs left over are cancelled.
     /// </summary>
     public class DialogAnswerer : IDisposable

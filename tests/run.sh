@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds the program, the stand-ins, the example and the tests, then runs the automated tests under
-# Xvfb (the first-commit tests in namespace Wave.Preboot.tests need a person and are left out).
+# Xvfb (the manual tests in namespace Wave.Preboot.tests need a person and are left out).
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build stubs/uew/uew.csproj -nologo -v q

@@ -142,19 +142,19 @@ namespace Wave.Preboot.tests
 		/// </summary>
 		[Test] public void GetCachedCredential()
 		{
-			IAutoLogon importanceofthesharp = new CAutoLogonClass();
-			IAutoLogon hihowsitgoing = new CAutoLogonClass();
-			string us = importanceofthesharp.UserName;
-			string dom = importanceofthesharp.Domain;
-			object data = importanceofthesharp.BiometricTemplate;
-			string pass = us+dom;
+			IAutoLogon autoLogon = new CAutoLogonClass();
+			IAutoLogon otherAutoLogon = new CAutoLogonClass();
+			string us = autoLogon.UserName;
+			string dom = autoLogon.Domain;
+			object data = autoLogon.BiometricTemplate;
+			string userAndDomain = us+dom;
 		}
 
 		[Test] public void GetServiceTag()
 		{
 			ITorritixDriver dd = new CTorritixDriverClass();
 			string servicetag = dd.ServiceTag;
-			string hola = servicetag + "hello";
+			string serviceTagText = servicetag + "hello";
 		}
 	}
 }

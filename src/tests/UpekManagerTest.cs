@@ -47,7 +47,7 @@ namespace Wave.Preboot.tests
 			Upek.IUser pUser = vtapi.GetUser(1);
             string username = pUser.UserName;
             string domainname = pUser.DomainName; 
-            String fuckingshit = username + domainname;
+            String userAndDomain = username + domainname;
 		}	
 	}
 }

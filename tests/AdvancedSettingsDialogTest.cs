@@ -10,11 +10,11 @@ using NUnit.Framework;
 namespace Wave.Preboot.tests.automated
 {
     /// <summary>
-    /// Jobs 1-4: the Advanced Settings dialog, its Windows Logon, System Passwords and Smartcard
+    /// The Advanced Settings dialog, its Windows Logon, System Passwords and Smartcard
     /// tabs, and the password, PIN, reset and wait-for-card dialogs they open.
     /// </summary>
     [TestFixture]
-    public class AdvancedSettingsJobsTest : StubStateTest
+    public class AdvancedSettingsDialogTest : StubStateTest
     {
         const string Pwd = "Abc123!x", Pwd2 = "Xyz789!q", WaveKey = @"SOFTWARE\Wave Systems Corp.\Common";
         static readonly Action<Form> Ok = DialogAnswerer.Result(DialogResult.OK), Yes = DialogAnswerer.Result(DialogResult.Yes),
@@ -43,7 +43,7 @@ namespace Wave.Preboot.tests.automated
 
         /// <summary>
         /// Runs the call, answering its dialogs; forms still open after 20 s are closed so a broken
-        /// job fails instead of hanging.
+        /// test fails instead of hanging.
         /// </summary>
         static DialogAnswerer Run(Action call, params Action<Form>[] answers)
         {
